@@ -1,0 +1,54 @@
+using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager;
+using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Services.Interfaces;
+using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Services;
+using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels;
+using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Views;
+using Maps.Plugins.Interfaces;
+using Maps.Plugins.Interfaces.Controls;
+using System;
+using System.ComponentModel.Composition;
+using System.Windows.Controls;
+
+
+namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Plugin
+{
+    [Export(typeof(IGroupLayerEditControl))]
+    public class TileSetArrayResultsControlPlugin : IGroupLayerEditControl
+    {
+        private IArrayTomoLayerHelper arrayTomoHelper => ServiceLocator.ATServices.GetService<IArrayTomoLayerHelper>();
+
+
+        public TileSetArrayResultsControlPlugin()
+        {
+            Control = new TileSetArrayResultsControl()
+            {
+                DataContext = new StitchAllViewModel()
+            };
+        }
+        #region IPluginDescriptor
+
+        public Guid PluginGuid => PluginGuidHolder.Guid;
+
+        #endregion
+
+        #region ILayerEditHeader
+
+        public Control Control { get; }
+
+        public string Header => "RESULTS";
+
+        public int RequestedPositionInUi => 100;
+
+        #endregion
+
+        #region IGroupLayerEditControl
+
+
+        public bool CanServe(ILayerGroup item)
+        {
+            return (((ILayerPluginInfo)item).PluginGuid == PluginGuid && arrayTomoHelper.GetArrayTomoLayerType(item) ==
+                   ArrayTomoLayerType.TilesetArrayGroup);
+        }
+        #endregion
+    }
+}

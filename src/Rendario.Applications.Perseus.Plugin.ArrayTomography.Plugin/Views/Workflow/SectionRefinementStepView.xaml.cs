@@ -1,0 +1,23 @@
+using System.Windows;
+using System.Windows.Controls;
+using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Models;
+using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels.Workflow;
+using Maps.Plugins.Views;
+
+namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Views.Workflow
+{
+  /// <summary>
+  /// Interaction logic for SectionRefinementStepView.xaml
+  /// </summary>
+  public partial class SectionRefinementStepView : UserControl
+  {
+    #region Constructors
+
+    public SectionRefinementStepView()
+    {
+      InitializeComponent();
+    }
+
+    #endregion
+  }
+}
