@@ -32,7 +32,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager
         public static Position AdjustPostionForRotation(Angle rotation, Position originalPosition, Position rotationPoint)
         {
             Matrix matrix;
-            matrix = new Matrix();
+            matrix = Matrix.Identity;
             matrix.RotateAt(rotation.Degrees, rotationPoint.X.Value.Micrometers, rotationPoint.Y.Value.Micrometers);
             var point = new Point(originalPosition.X.Value.Micrometers, originalPosition.Y.Value.Micrometers);
             point = matrix.Transform(point);

@@ -15,7 +15,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Plugin
     [Export(typeof(IGroupLayerEditControl))]
     public class TileSetArrayResultsControlPlugin : IGroupLayerEditControl
     {
-        private IArrayTomoLayerHelper arrayTomoHelper => ServiceLocator.ATServices.GetService<IArrayTomoLayerHelper>();
+        private IArrayTomoLayerTypeIdentifierService arrayTomoHelper => Manager.ServiceLocator.ATServices.GetService<IArrayTomoLayerTypeIdentifierService>();
 
 
         public TileSetArrayResultsControlPlugin()

@@ -1,4 +1,5 @@
 using System.Linq;
+using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.ServiceLocator;
 using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Services;
 using Maps.Licensing.Interfaces;
 using Maps.Plugins.Interfaces;
@@ -34,6 +35,17 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
                 tooltip = value;
                 OnPropertyChanged("ToolTip");
             }
+        }
+
+        public StitchAllViewModel()
+            : this(ATServices.GetService<IDialogService>(),
+                ATServices.GetService<ILicenseService>(),
+                ATServices.GetService<ISelectionService>(),
+                ATServices.GetService<IStitchingService>(),
+                ATServices.GetService<IApplicationService>(),
+                ATServices.GetService<ITileSetArraySelectionService>(),
+                ATServices.GetService<IATLoggingService>())
+        {
         }
 
         public StitchAllViewModel(IDialogService dialogService,

@@ -11,10 +11,11 @@ using Rendario.Types;
 using Maps.Common.PerseusBase;
 using Maps.Plugins.Interfaces;
 using Maps.Plugins.Interfaces.Services;
-using Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog;
+using Maps.Plugins.Interfaces.Services.DialogFactoryService;
+using static Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog;
 using Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.ProgressDialog.Contents;
 using Maps.Plugins.Interfaces.Services.DialogService;
-using MessageDialog = Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog.MessageDialog;
+using MessageDialog = Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog;
 
 #endregion
 

@@ -1,5 +1,3 @@
-using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Contracts.Ribbon;
-using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Infrastructure;
 using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Services.Interfaces;
 using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Workflow;
 using Maps.Common.OpenCV;
@@ -462,18 +460,6 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
         {
             this.stopSectionFinderTokenSource?.Dispose();
             this.stoppingSearchDialog?.Dispose();
-        }
-    }
-
-    public class SearchImage
-    {
-        public ILayer Layer { get; private set; }
-        public List<SearchImage> ChildSearchImages { get; private set; }
-
-        public SearchImage(ILayer layer)
-        {
-            this.Layer = layer;
-            ChildSearchImages = new List<SearchImage>();
         }
     }
 }

@@ -404,7 +404,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                 var latestRefinedSection = sectionRefinementDataToStartAt;
 
                 //Sanity check that the fixed starting section is fixed to whatever layer is underneath
-                latestRefinedSection.Initialize(skipAutoAlign: true);
+                latestRefinedSection.Initialize(hideLayer: true);
                 latestRefinedSection.ShowCutoutResult();
 
                 while (refinementQueue.Any())
@@ -427,7 +427,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                     }
 
                     CurrentRefinementResultImageIndex = refinedSectionResults.IndexOf(sectionToRefine);
-                    RefinementProgress = refinedSectionResults.Count(x => x.State != RefinementState.Unprocessed) / (double)refinedSectionResults.Count;
+                    RefinementProgress = refinedSectionResults.Count(x => x.State != RefinementState.UnRefined) / (double)refinedSectionResults.Count;
                 }
 
                 var failedRefinementSections = refinedSectionResults.Where(x => x.State == RefinementState.FailedOnCutout || x.State == RefinementState.FailedOnFull).ToList();

@@ -1,0 +1,8 @@
+// Stand-in for the host's acquisition parameter copy options (Maps.Plugins.Interfaces).
+namespace Maps.Plugins.Interfaces
+{
+    public enum AcquisitionParameterCopyOptions
+    {
+        Default,
+    }
+}

@@ -1,0 +1,123 @@
+// Stand-in for the host's stitching service (Maps.Plugins.Interfaces.Services). It keeps every stitch job it is asked
+// for (StitchJobs) and does it at once: a tile layer is ready once it has acquired tiles, and stitching it writes a TIFF
+// of its tile grid (Columns x Rows tiles of TilePixels x TilePixels, mid grey; there are no real tile images here) to the
+// output file, making the folder if needed. Stitch-and-adjust-all stitches each layer to "<name> (stitched).tif" in the
+// folder, then grows every result's canvas to the largest one (IOpenCV.BloatImage), as the adjustment job does.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using Maps.Common.OpenCV;
+using Maps.Plugins.Interfaces;
+
+namespace Maps.Plugins.Interfaces.Services
+{
+    public class StitchingService : IStitchingService
+    {
+        private readonly IOpenCV openCV;
+        private readonly List<QueueStitchJobParameters> stitchJobs = new List<QueueStitchJobParameters>();
+
+        public StitchingService()
+            : this(new OpenCV())
+        {
+        }
+
+        public StitchingService(IOpenCV openCV)
+        {
+            this.openCV = openCV ?? throw new ArgumentNullException(nameof(openCV));
+        }
+
+        /// <summary>The width and height, in pixels, of one tile in a stitched image; 64 by default.</summary>
+        public int TilePixels { get; set; } = 64;
+
+        /// <summary>The stitch jobs asked for, in order.</summary>
+        public IList<QueueStitchJobParameters> StitchJobs
+        {
+            get
+            {
+                lock (this.stitchJobs)
+                {
+                    return this.stitchJobs.ToList();
+                }
+            }
+        }
+
+        public bool IsReadyForStitching(ITileLayer tileLayer)
+        {
+            return tileLayer != null && tileLayer.HasAcquiredTiles;
+        }
+
+        public void QueueStitchAndAdjustAllJobs(IList<ITileLayer> tileLayers, string targetDirectory)
+        {
+            if (tileLayers == null)
+            {
+                throw new ArgumentNullException(nameof(tileLayers));
+            }
+
+            var files = new List<string>();
+            foreach (var tileLayer in tileLayers)
+            {
+                var file = Path.Combine(targetDirectory, tileLayer.DisplayName + " (stitched).tif");
+                this.QueueStitchJob(new QueueStitchJobParameters(tileLayer, null, file, false, true, false, true, true, true,
+                    false, false, false, null, null, true));
+                files.Add(file);
+            }
+
+            if (files.Count == 0)
+            {
+                return;
+            }
+
+            var sizes = files.Select(f => this.openCV.GetImageSize(f)).ToList();
+            var largest = new OpenCvSharp.Size(sizes.Max(s => s.Width), sizes.Max(s => s.Height));
+            for (int i = 0; i < files.Count; i++)
+            {
+                if (sizes[i].Width != largest.Width || sizes[i].Height != largest.Height)
+                {
+                    this.openCV.BloatImage(files[i], largest);
+                }
+            }
+        }
+
+        public void QueueStitchJob(QueueStitchJobParameters parameters)
+        {
+            if (parameters == null)
+            {
+                throw new ArgumentNullException(nameof(parameters));
+            }
+
+            lock (this.stitchJobs)
+            {
+                this.stitchJobs.Add(parameters);
+            }
+
+            if (!string.IsNullOrEmpty(parameters.OutputFileName) && parameters.TileLayer != null)
+            {
+                this.WriteStitchedImage(parameters.TileLayer, parameters.OutputFileName);
+            }
+        }
+
+        private void WriteStitchedImage(ITileLayer tileLayer, string file)
+        {
+            var directory = Path.GetDirectoryName(file);
+            if (!string.IsNullOrEmpty(directory))
+            {
+                Directory.CreateDirectory(directory);
+            }
+
+            int width = (int)Math.Max(1L, (long)tileLayer.Columns) * this.TilePixels;
+            int height = (int)Math.Max(1L, (long)tileLayer.Rows) * this.TilePixels;
+            using (var image = new Bitmap(width, height, PixelFormat.Format24bppRgb))
+            {
+                using (var graphics = Graphics.FromImage(image))
+                {
+                    graphics.Clear(Color.FromArgb(128, 128, 128));
+                }
+
+                image.Save(file, ImageFormat.Tiff);
+            }
+        }
+    }
+}

@@ -1,0 +1,22 @@
+// Stand-in for a licence of the host (Maps.Plugins.Services): never activated.
+using Maps.Licensing.Interfaces;
+
+namespace Maps.Plugins.Services
+{
+    /// <summary>A licence that is never activated (what RefusingLicenseService hands out).</summary>
+    public sealed class RefusedLicense : ILicense
+    {
+        public RefusedLicense(LicenseOptionName option)
+        {
+            Option = option;
+        }
+
+        /// <summary>The option this licence is for.</summary>
+        public LicenseOptionName Option { get; }
+
+        public bool IsActivated
+        {
+            get { return false; }
+        }
+    }
+}
