@@ -215,7 +215,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
                                     ILayer layerObj = this.layersManagerService.FindLayer(layerId);
                                     if (layerObj != null)
                                     {
-                                        string name = this.arrayTomoLayerNameService.GetSectionPreviewNameForSection(section) + layerNameTrimKey;
+                                        string name = section.DisplayName.TrimEnd(layerNameTrimKey.ToCharArray()) + this.arrayTomoLayerNameService.SectionPreviewPostfix + layerNameTrimKey;
                                         layerObj.DisplayName = name;
                                         AddLayerToTrim(layerObj);
                                     }

@@ -1,6 +1,6 @@
 // Stand-in for the host's field-of-view rectangle (Rendario.Applications.Perseus.Base.Types): a rectangle on the stage
-// given by its center X/Y, its Width/Height, the stage rotation it was seen at (RotationAngle) and its own rotation
-// (Angle). It holds the plug-in API's values (LengthValue, AngleValue) and is built from the base ones.
+// given by its center X/Y, its Width/Height, the stage rotation it was seen at (Angle) and its own rotation
+// (RotationAngle). It holds the plug-in API's values (LengthValue, AngleValue) and is built from the base ones.
 using System;
 using Maps.Plugins.DataTypes;
 
@@ -16,9 +16,9 @@ namespace Rendario.Applications.Perseus.Base.Types
         /// <param name="y">Y of the rectangle's center.</param>
         /// <param name="width">Width of the rectangle.</param>
         /// <param name="height">Height of the rectangle.</param>
-        /// <param name="rotationAngle">The stage rotation the rectangle is seen at.</param>
-        /// <param name="angle">The rotation of the rectangle itself.</param>
-        public FovRectangle(Length x, Length y, Length width, Length height, Angle rotationAngle, Angle angle)
+        /// <param name="angle">The stage rotation the rectangle is seen at.</param>
+        /// <param name="rotationAngle">The rotation of the rectangle itself.</param>
+        public FovRectangle(Length x, Length y, Length width, Length height, Angle angle, Angle rotationAngle)
         {
             this.X = new LengthValue(x.Meters);
             this.Y = new LengthValue(y.Meters);
