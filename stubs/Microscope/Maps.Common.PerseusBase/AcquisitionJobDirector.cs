@@ -63,11 +63,22 @@ namespace Maps.Common.PerseusBase
             this.UpdateState();
         }
 
-        /// <summary>Holds the job (if not held yet) and schedules it.</summary>
+        /// <summary>Holds the job (if not held yet) and schedules it at the end of the queue (if not scheduled yet).</summary>
         public void QueueJob(IJob job)
         {
             this.AddJob(job);
-            job.IsScheduled = true;
+            if (!job.IsScheduled)
+            {
+                // a job newly scheduled joins the end of the queue, so jobs run in the order they were queued
+                lock (this.sync)
+                {
+                    this.jobs.Remove(job);
+                    this.jobs.Add(job);
+                }
+
+                job.IsScheduled = true;
+            }
+
             this.UpdateState();
         }
 
