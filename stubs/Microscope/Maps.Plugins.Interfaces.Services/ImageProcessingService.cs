@@ -2,7 +2,8 @@
 // MatchImageAsync does real work: it reads both image files (System.Drawing) and finds where the pattern image fits best
 // in the search image by normalised cross-correlation over translations (coarse to fine on halved copies; no rotation).
 // The search image is taken to be centred on the pattern's location and turned by the pattern's angle (counter-clockwise,
-// image y down = stage y up), so the matched location is the pattern's location moved by the found shift; its R is the
+// image y down = stage y up), so the matched location is the pattern's location moved against the found shift (where it
+// must go for the pattern to line up with the search image: RefinementImageMatcher moves a section by that); its R is the
 // pattern's angle. The match passes when the score reaches MinimumScore.
 // MatchAndFindImages has no pixels of the search layers to look at: it returns, per search layer, the locations set with
 // SetFoundLocations (none by default), at most MaximumMatches of them, reporting progress per layer and stopping when
@@ -121,8 +122,8 @@ namespace Maps.Plugins.Interfaces.Services
             }
 
             double pixelSize = parameters.PixelSize.Meters;
-            double shiftX = (best.X + pattern.Width / 2.0 - search.Width / 2.0) * pixelSize;
-            double shiftY = -(best.Y + pattern.Height / 2.0 - search.Height / 2.0) * pixelSize;
+            double shiftX = -(best.X + pattern.Width / 2.0 - search.Width / 2.0) * pixelSize;
+            double shiftY = (best.Y + pattern.Height / 2.0 - search.Height / 2.0) * pixelSize;
             double angle = parameters.PatternImageAngle.Radians;
             double stageShiftX = shiftX * Math.Cos(angle) - shiftY * Math.Sin(angle);
             double stageShiftY = shiftX * Math.Sin(angle) + shiftY * Math.Cos(angle);
