@@ -7,6 +7,7 @@ using Rendario.Applications.Common.Services.PerformanceLoggingService;
 using Rendario.Applications.Perseus.Interfaces;
 using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Jobs;
 using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager;
+using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.ServiceLocator;
 using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Services;
 using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Services.Interfaces;
 using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Workflow;
@@ -162,6 +163,14 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Plugin
             projectManagerService = serviceFactory.GetService<IProjectManagerService>();
             systemLockService = serviceFactory.GetService<ISystemLockService>();
 
+            ATServices.RegisterService<IATLoggingService>(() => loggingService);
+            ATServices.RegisterService<IDialogService>(() => dialogService);
+            ATServices.RegisterService<IDialogFactoryService>(() => dialogFactoryService);
+            ATServices.RegisterService<ILicenseService>(() => licenseService);
+            ATServices.RegisterService<ISelectionService>(() => selectionService);
+            ATServices.RegisterService<IStitchingService>(() => stitchingService);
+            ATServices.RegisterService<IApplicationService>(() => applicationService);
+
 
             directoryWrap = new DirectoryWrap();
             pathWrap = new PathWrap();
@@ -174,6 +183,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Plugin
             
             activeMicroscopeManager = serviceFactory.GetServices<IMicroscopeManager>()
                 .FirstOrDefault(m => m.IsConnected);
+            ATServices.RegisterService<IMicroscopeManager>(() => activeMicroscopeManager);
             
             if (activeMicroscopeManager != null)
             {
@@ -446,6 +456,10 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Plugin
             arrayTomoWorkflowStateService = new ArrayTomoWorkflowStateService(arrayTomoDataService, layersManagerService, loggingService);
             arrayTomoLayerTypeIdentifierService = new ArrayTomoLayerTypeIdentifierService(arrayTomoDataService, layersManagerService, applicationService);
             tileSetArraySelectionService = new TileSetArraySelectionService(arrayTomoLayerTypeIdentifierService, selectionService);
+
+            ATServices.RegisterService<IAnnotationManager>(() => annotationManager);
+            ATServices.RegisterService<IArrayTomoLayerTypeIdentifierService>(() => arrayTomoLayerTypeIdentifierService);
+            ATServices.RegisterService<ITileSetArraySelectionService>(() => tileSetArraySelectionService);
         }
         
         private void CreateOnlineArrayTomographyServices()
@@ -496,6 +510,10 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Plugin
             layerHelper.SetupWithATServices(arrayTomoLayerNameService, arrayTomoCleanUpService, arrayTomoLayerCreationService, tileSetArrayService);
 
             arrayTomoLayerHelper = layerHelper;
+
+            ATServices.RegisterService<IArrayTomoLayerHelper>(() => arrayTomoLayerHelper);
+            ATServices.RegisterService<IArrayTomoCleanUpService>(() => arrayTomoCleanUpService);
+            ATServices.RegisterService<IArrayTomoLayerCreationService>(() => arrayTomoLayerCreationService);
         }
 
         #endregion Public Properties

@@ -1,0 +1,93 @@
+using System;
+using System.ComponentModel.Composition.Hosting;
+using System.ComponentModel.Composition.Primitives;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Maps.Common.PluginHelpers;
+using Maps.Licensing.Interfaces;
+using Maps.Plugins.Interfaces;
+using Maps.Plugins.Interfaces.Workflow;
+using Maps.Plugins.Services;
+using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager;
+using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.ServiceLocator;
+using Xunit;
+
+namespace ArrayTomography.Tests
+{
+    /// <summary>Job 1, the start: the host finds ArrayTomoPlugin by MEF and calls Initialize.</summary>
+    public class StartTests
+    {
+        [Fact]
+        public void PluginFoundByMefInitializesOnTheHostAndStaysInactiveWithoutLicence()
+        {
+            var f = new PluginFixture();
+            var ui = new RecordingUIPopulationService();
+            var menus = new RecordingMenuPopulationService();
+            var configurationProvider = new RecordingConfigurationProvider(f.TempFolder);
+            var host = new ServiceRegistry(f.Log, f.License, ui, menus, configurationProvider, f.Layers, f.Selection,
+                f.Dialogs, f.Dispatcher, f.Application, f.Viewer, f.ViewerInteraction, f.ViewerSuspend, f.HotKeys,
+                f.WorkflowService, f.ViewLookup, f.SystemLock, f.Configuration, f.AcquisitionJobDirector,
+                f.AcquisitionRequests, f.JobEngines, f.ProcessingJobDirector, f.JobQueueIsBusy, f.Stitching,
+                f.ImageProcessing, f.ImageData, f.TileLayerCreation, f.TileLayerCollectionSync,
+                new MicroscopeManager(Guid.NewGuid()), f.Microscope, f.TileLayerManager);
+
+            // ATServices is global: the plug-in registers into a locator of this test's own, dropped at the end.
+            var atServices = new Maps.Plugins.Services.ServiceLocator.ServiceLocator();
+            ATServices.SetLocationProvider(() => atServices);
+            try
+            {
+                var plugin = PluginsFoundByMef().Single();
+                plugin.Initialize(host);
+
+                Assert.Equal("ArrayTomo", configurationProvider.Registrations[PluginGuidHolder.Guid]);
+                Assert.Same(f.Microscope, ATServices.GetService<IMicroscopeManager>());
+                Assert.False(((IPluginDescriptor)plugin).Active);
+                Assert.Equal(LicenseOptionName.PerseusBase, Assert.Single(f.License.RequestedOptions.Distinct()));
+                Assert.Empty(((IWorkflowFactory)plugin).GetWorkflows());
+                Assert.Empty(ui.Controls);
+                Assert.Empty(menus.Registrations);
+            }
+            finally
+            {
+                ATServices.SetLocationProvider(null);
+            }
+        }
+
+        [Fact]
+        public void OnlineIsReadFromTheShippedSettings()
+        {
+            Assert.True(File.Exists(typeof(ArrayTomoPluginManager).Assembly.Location + ".config"));
+            Assert.True(ArrayTomoPluginManager.Online);
+        }
+
+        // As the example host: an AssemblyCatalog over the plug-in assembly; under Mono (no WPF) its views cannot load,
+        // so MEF reads the assembly's other types one by one.
+        private static IPluginFactory[] PluginsFoundByMef()
+        {
+            ComposablePartCatalog catalog = new AssemblyCatalog(typeof(ArrayTomoPluginManager).Assembly);
+            try
+            {
+                catalog.Parts.ToList();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                catalog = new TypeCatalog(e.Types.Where(t => t != null && HasExports(t)));
+            }
+
+            return new CompositionContainer(catalog).GetExportedValues<IPluginFactory>().ToArray();
+        }
+
+        private static bool HasExports(Type type)
+        {
+            try
+            {
+                return new TypeCatalog(type).Parts.Any(part => part.ExportDefinitions.Any());
+            }
+            catch (Exception e) when (e is TypeLoadException || e is FileNotFoundException)
+            {
+                return false;
+            }
+        }
+    }
+}
