@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager;
+using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.ServiceLocator;
 using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Services;
 using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Services.Interfaces;
 using Maps.Plugins.Interfaces;
@@ -25,6 +26,16 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
         public IMapsCommand SelectPreviousSectionCommand { get; }
         public IMapsCommand SelectNextSectionCommand { get; }
         public IMapsCommand BringSectionToViewCommand { get; }
+
+        public SectionHopperViewModel()
+            : this(ATServices.GetService<ISelectionService>(),
+                ATServices.GetService<ILayersManagerService>(),
+                ATServices.GetService<IDialogService>(),
+                ATServices.GetService<IArrayTomoLayerHelper>(),
+                ATServices.GetService<IATLoggingService>(),
+                ATServices.GetService<IArrayTomoLayerTypeIdentifierService>())
+        {
+        }
 
         public SectionHopperViewModel(ISelectionService selectionService, ILayersManagerService layersManagerService,
             IDialogService dialogService,

@@ -1,3 +1,4 @@
+using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.ServiceLocator;
 using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Services;
 using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Services.Interfaces;
 using Maps.Plugins.Interfaces.Services.DialogFactoryService;
@@ -65,6 +66,16 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
         }
 
         public string Name { get; private set; }
+
+        public ArrayTomoWorkflowStep(string name, IArrayTomoWorkflow workflow)
+            : this(name, workflow,
+                ATServices.GetService<IArrayTomoLayerHelper>(),
+                ATServices.GetService<IDialogService>(),
+                ATServices.GetService<IDialogFactoryService>(),
+                ATServices.GetService<IArrayTomoCleanUpService>(),
+                ATServices.GetService<IATLoggingService>())
+        {
+        }
 
         public ArrayTomoWorkflowStep(
             string name,

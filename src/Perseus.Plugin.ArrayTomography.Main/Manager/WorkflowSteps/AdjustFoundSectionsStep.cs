@@ -98,7 +98,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
         {
             get
             {
-                if (workflow.SectionDetectionMode != AtStageDetectionMode.Manual)
+                if (workflow.SectionDetectionMode != SectionDetectionMode.Manual)
                     return true;
                 else
                     return false;
@@ -204,7 +204,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             catch (Exception ex)
             {
                 string message = "Error occurred trying to add a new section. Message: " + ex.Message;
-                DialogService.ShowUnexpectedError(message, ex, true);
+                dialogService.ShowUnexpectedError(message, ex, true);
                 LogHelper.WriteException(message, nameof(AdjustFoundSectionsStep), ex);
             }
             finally

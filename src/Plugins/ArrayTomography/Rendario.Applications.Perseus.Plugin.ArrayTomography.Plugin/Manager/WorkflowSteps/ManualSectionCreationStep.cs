@@ -164,7 +164,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                 MessageDialog.Result dialogResult = MessageDialog.Result.Yes;
                 if (IsFirstSectionCreated())
                 {
-                    dialogResult = DialogService.ShowMessage("Section Reset Warning", "Re-creating the section region will result in clearing all the sections previously found.\n\nAre you sure you wish to proceed?", MessageDialog.ButtonPreset.YesNo, MessageDialog.DialogIcon.Warning);
+                    dialogResult = dialogService.ShowMessage("Section Reset Warning", "Re-creating the section region will result in clearing all the sections previously found.\n\nAre you sure you wish to proceed?", MessageDialog.ButtonPreset.YesNo, MessageDialog.DialogIcon.Warning);
                 }
 
                 if (dialogResult == MessageDialog.Result.Yes)
@@ -510,7 +510,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             catch (Exception e)
             {
                 string message = "Error occurred trying to add a new section. Message: " + e.Message;
-                DialogService.ShowUnexpectedError(message, e, true);
+                dialogService.ShowUnexpectedError(message, e, true);
                 LogHelper.WriteException(message, "ManualSectionCreationStep", e);
             }
             finally

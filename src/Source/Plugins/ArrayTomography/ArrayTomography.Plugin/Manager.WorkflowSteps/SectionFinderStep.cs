@@ -151,7 +151,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
 
                     if (sectionGroup.Layers.Count > 0)
                     {
-                        result = DialogService.ShowMessage("Section Reset Warning", "Re-creating the pattern image will result in clearing all the sections previously found.\n\nAre you sure you wish to proceed?", ButtonPreset.OKAndCancel, DialogIcon.Warning);
+                        result = dialogService.ShowMessage("Section Reset Warning", "Re-creating the pattern image will result in clearing all the sections previously found.\n\nAre you sure you wish to proceed?", ButtonPreset.OKAndCancel, DialogIcon.Warning);
                     }
                 }
 
@@ -185,14 +185,14 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
 
                     if (this.workflow.SelectedSearchImages.Count == 0)
                     {
-                        DialogService.ShowMessage("No search images", "No image layers selected to perform the search on. Please select at least one.", MessageDialog.ButtonPreset.Ok, MessageDialog.DialogIcon.Exclamation);
+                        dialogService.ShowMessage("No search images", "No image layers selected to perform the search on. Please select at least one.", MessageDialog.ButtonPreset.Ok, MessageDialog.DialogIcon.Exclamation);
 
                         return;
                     }
 
                     if (this.OverviewPatternImage == null)
                     {
-                        DialogService.ShowMessage("No pattern image", "No pattern image created. Please create a pattern image to search with.", MessageDialog.ButtonPreset.Ok, MessageDialog.DialogIcon.Exclamation);
+                        dialogService.ShowMessage("No pattern image", "No pattern image created. Please create a pattern image to search with.", MessageDialog.ButtonPreset.Ok, MessageDialog.DialogIcon.Exclamation);
 
                         return;
                     }
@@ -253,7 +253,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                             workflow.OverviewPatternImage = OverviewPatternImage;
 
                             var currentSectionGroup = arrayTomoLayerHelper.CurrentSectionGroup;
-                            using (var progressDialog = DialogService.ShowWaitingDialog("Generating Results. Please wait...", "Generating Results"))
+                            using (var progressDialog = dialogService.ShowWaitingDialog("Generating Results. Please wait...", "Generating Results"))
                             {
                                 var foundSectionCount = findResults.FoundLocations.Count;
                                 double index = 0;
@@ -288,7 +288,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
 
                         message += "\nYou can rerun the finder or modify the pattern image and rerun across all search images again.";
 
-                        DialogService.ShowMessage("Empty Image Matching Result", message, Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog.ButtonPreset.Ok, Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog.DialogIcon.Exclamation);
+                        dialogService.ShowMessage("Empty Image Matching Result", message, Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog.ButtonPreset.Ok, Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog.DialogIcon.Exclamation);
                     }
                 }
                 catch (Exception e)
@@ -452,7 +452,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             {
                 this.stopSectionFinderTokenSource.Cancel();
 
-                stoppingSearchDialog = DialogService.ShowWaitingDialog("Stopping auto section finder. Please wait...", "Stopping Section Finder");
+                stoppingSearchDialog = dialogService.ShowWaitingDialog("Stopping auto section finder. Please wait...", "Stopping Section Finder");
             }
         }
 
