@@ -170,6 +170,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Plugin
             ATServices.RegisterService<ISelectionService>(() => selectionService);
             ATServices.RegisterService<IStitchingService>(() => stitchingService);
             ATServices.RegisterService<IApplicationService>(() => applicationService);
+            ATServices.RegisterService<ILayersManagerService>(() => layersManagerService);
 
 
             directoryWrap = new DirectoryWrap();
