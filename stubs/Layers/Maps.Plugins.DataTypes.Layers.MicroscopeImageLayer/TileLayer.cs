@@ -132,18 +132,6 @@ namespace Maps.Plugins.DataTypes.Layers.MicroscopeImageLayer
         /// <summary>Overlap of neighbouring tiles, in percent.</summary>
         public double VerticalOverlap { get; set; } = 10.0;
 
-        /// <summary>The tiles, row by row.</summary>
-        public IReadOnlyList<Tile> Tiles
-        {
-            get
-            {
-                lock (this.tilesLock)
-                {
-                    return this.tiles.ToList();
-                }
-            }
-        }
-
         public bool HasAcquiredTiles
         {
             get

@@ -13,7 +13,6 @@ namespace Maps.Plugins.Interfaces.Services
             this.TargetGroup = targetGroup;
             this.Origin = origin;
             this.PluginGuid = pluginGuid;
-            this.CopyOptions = copyOptions;
         }
 
         /// <summary>The copy's name; empty keeps the original's.</summary>
@@ -24,7 +23,5 @@ namespace Maps.Plugins.Interfaces.Services
         public Position Origin { get; }
 
         public Guid PluginGuid { get; }
-
-        public AcquisitionParameterCopyOptions CopyOptions { get; }
     }
 }

@@ -38,14 +38,5 @@ namespace Maps.Plugins.Services.Layers
                 }
             }
         }
-
-        /// <summary>The tile layers of the collection (empty when there is no such collection).</summary>
-        public IList<ITileLayer> GetSyncedLayers(Guid syncCollectionId)
-        {
-            lock (this.collections)
-            {
-                return this.collections.TryGetValue(syncCollectionId, out var collection) ? collection.ToList() : new List<ITileLayer>();
-            }
-        }
     }
 }

@@ -12,26 +12,6 @@ namespace Maps.Common.OpenCV
             double minimumAngleDegrees,
             double maximumAngleDegrees)
         {
-            this.Threshold = threshold;
-            this.MaximumMatches = maximumMatches;
-            this.Parameter3 = parameter3;
-            this.Parameter4 = parameter4;
-            this.MinimumAngleDegrees = minimumAngleDegrees;
-            this.MaximumAngleDegrees = maximumAngleDegrees;
         }
-
-        /// <summary>The score (0 to 1) a match needs.</summary>
-        public double Threshold { get; }
-
-        /// <summary>The most matches to return.</summary>
-        public int MaximumMatches { get; }
-
-        public double Parameter3 { get; }
-
-        public double Parameter4 { get; }
-
-        public double MinimumAngleDegrees { get; }
-
-        public double MaximumAngleDegrees { get; }
     }
 }

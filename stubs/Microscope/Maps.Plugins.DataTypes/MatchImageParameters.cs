@@ -20,8 +20,6 @@ namespace Maps.Plugins.DataTypes
             this.PatternImageLocation = patternImageLocation;
             this.PatternImageAngle = patternImageAngle;
             this.PixelSize = pixelSize;
-            this.PatternImageWidth = patternImageWidth;
-            this.PatternImageHeight = patternImageHeight;
         }
 
         public string SearchImageFile { get; }
@@ -33,9 +31,5 @@ namespace Maps.Plugins.DataTypes
         public Angle PatternImageAngle { get; }
 
         public Length PixelSize { get; }
-
-        public int PatternImageWidth { get; }
-
-        public int PatternImageHeight { get; }
     }
 }

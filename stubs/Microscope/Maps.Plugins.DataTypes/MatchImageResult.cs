@@ -3,18 +3,14 @@ namespace Maps.Plugins.DataTypes
 {
     public class MatchImageResult
     {
-        public MatchImageResult(bool passed, MatchedLocation matchedLocation, double score)
+        public MatchImageResult(bool passed, MatchedLocation matchedLocation)
         {
             this.Passed = passed;
             this.MatchedLocation = matchedLocation;
-            this.Score = score;
         }
 
         public bool Passed { get; }
 
         public MatchedLocation MatchedLocation { get; }
-
-        /// <summary>The normalised cross-correlation of the best match, -1 to 1.</summary>
-        public double Score { get; }
     }
 }

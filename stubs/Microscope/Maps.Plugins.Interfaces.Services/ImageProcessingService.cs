@@ -5,9 +5,8 @@
 // image y down = stage y up), so the matched location is the pattern's location moved against the found shift (where it
 // must go for the pattern to line up with the search image: RefinementImageMatcher moves a section by that); its R is the
 // pattern's angle. The match passes when the score reaches MinimumScore.
-// MatchAndFindImages has no pixels of the search layers to look at: it returns, per search layer, the locations set with
-// SetFoundLocations (none by default), at most MaximumMatches of them, reporting progress per layer and stopping when
-// cancelled.
+// MatchAndFindImages has no pixels of the search layers to look at: it finds nothing, reporting progress per layer and
+// stopping when cancelled.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -28,20 +27,8 @@ namespace Maps.Plugins.Interfaces.Services
         private const int CoarsestMaximumSize = 64;
         private const int SmallestPatternSize = 8;
 
-        private readonly Dictionary<IVisibleLayer, IList<MatchedLocation>> foundLocations =
-            new Dictionary<IVisibleLayer, IList<MatchedLocation>>();
-
-        /// <summary>The score (normalised cross-correlation, -1 to 1) a match needs to pass; 0.5 by default.</summary>
-        public double MinimumScore { get; set; } = 0.5;
-
-        /// <summary>Sets what MatchAndFindImages finds in the search layer.</summary>
-        public void SetFoundLocations(IVisibleLayer searchLayer, IEnumerable<MatchedLocation> locations)
-        {
-            lock (this.foundLocations)
-            {
-                this.foundLocations[searchLayer] = locations.ToList();
-            }
-        }
+        /// <summary>The score (normalised cross-correlation, -1 to 1) a match needs to pass.</summary>
+        private const double MinimumScore = 0.5;
 
         public Task<PatternImageFinderResult> MatchAndFindImages(
             PatternImageFinderParameters parameters,
@@ -51,7 +38,6 @@ namespace Maps.Plugins.Interfaces.Services
             Action<double, string> progress,
             CancellationToken cancellationToken)
         {
-            var found = new List<MatchedLocation>();
             for (int i = 0; i < searchLayers.Count; i++)
             {
                 if (cancellationToken.IsCancellationRequested)
@@ -60,18 +46,6 @@ namespace Maps.Plugins.Interfaces.Services
                 }
 
                 progress?.Invoke(100.0 * i / searchLayers.Count, "Searching layer " + (i + 1) + " of " + searchLayers.Count);
-                lock (this.foundLocations)
-                {
-                    if (this.foundLocations.TryGetValue(searchLayers[i], out var locations))
-                    {
-                        found.AddRange(locations);
-                    }
-                }
-            }
-
-            if (parameters != null && parameters.MaximumMatches > 0 && found.Count > parameters.MaximumMatches)
-            {
-                found = found.Take(parameters.MaximumMatches).ToList();
             }
 
             if (!cancellationToken.IsCancellationRequested)
@@ -79,7 +53,7 @@ namespace Maps.Plugins.Interfaces.Services
                 progress?.Invoke(100.0, "Done");
             }
 
-            return Task.FromResult(new PatternImageFinderResult(found));
+            return Task.FromResult(new PatternImageFinderResult(new List<MatchedLocation>()));
         }
 
         public Task<MatchImageResult> MatchImageAsync(MatchImageParameters parameters)
@@ -139,7 +113,7 @@ namespace Maps.Plugins.Interfaces.Services
                 parameters.PatternImageAngle,
                 Length.FromMeters(pattern.Width * pixelSize),
                 Length.FromMeters(pattern.Height * pixelSize));
-            return new MatchImageResult(best.Score >= this.MinimumScore, matched, best.Score);
+            return new MatchImageResult(best.Score >= MinimumScore, matched);
         }
 
         /// <summary>The placement (pattern's top left in the search image) with the best score within the ranges.</summary>

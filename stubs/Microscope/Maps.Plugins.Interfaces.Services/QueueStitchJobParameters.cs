@@ -25,22 +25,10 @@ namespace Maps.Plugins.Interfaces.Services
         {
             this.TileLayer = tileLayer;
             this.OutputFileName = outputFileName;
-            this.CropStitchedImage = cropStitchedImage;
-            this.BlendStitchedTiles = blendStitchedTiles;
-            this.NormalizeBrightness = normalizeBrightness;
-            this.UseCalculatedPositions = useCalculatedPositions;
         }
 
         public ITileLayer TileLayer { get; }
 
         public string OutputFileName { get; }
-
-        public bool CropStitchedImage { get; }
-
-        public bool BlendStitchedTiles { get; }
-
-        public bool NormalizeBrightness { get; }
-
-        public bool UseCalculatedPositions { get; }
     }
 }

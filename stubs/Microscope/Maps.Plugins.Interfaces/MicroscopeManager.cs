@@ -44,13 +44,5 @@ namespace Maps.Plugins.Interfaces
         public bool CanRotateStage { get; set; }
 
         public Length Hfw { get; set; }
-
-        /// <summary>Turns the stage to the given rotation, keeping its X, Y and Z.</summary>
-        public void RotateStage(Angle rotation)
-        {
-            var position = this.CurrentStagePosition;
-            position.R = rotation;
-            this.CurrentStagePosition = position;
-        }
     }
 }

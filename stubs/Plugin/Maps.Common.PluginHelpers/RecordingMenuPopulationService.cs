@@ -1,7 +1,6 @@
 // Stand-in for the host's menu population service (Maps.Common.PluginHelpers): records the menu add-ons plug-ins register.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Maps.Plugins.Interfaces.Plugins;
 using Maps.Plugins.Interfaces.Services;
 
@@ -17,15 +16,9 @@ namespace Maps.Common.PluginHelpers
             get { return registrations.AsReadOnly(); }
         }
 
-        /// <summary>The registrations for the menu of the given name.</summary>
-        public IReadOnlyList<MenuAddonRegistration> GetRegistrations(string menuName)
-        {
-            return registrations.Where(r => r.MenuName == menuName).ToList();
-        }
-
         public void RegisterMenuAddon(string menuName, Guid pluginGuid, Func<object, object> menuAddonFactory)
         {
-            registrations.Add(new MenuAddonRegistration(menuName, pluginGuid, menuAddonFactory));
+            registrations.Add(new MenuAddonRegistration(menuName));
         }
     }
 }

@@ -29,12 +29,6 @@ namespace Maps.Plugins.Data.Services.Annotations
 
         public event EventHandler<ViewerStagePositionEventArgs> StagePointSelectionComplete;
 
-        /// <summary>The graphic of the last stage point request.</summary>
-        public StagePointGraphic LastStagePointGraphic { get; private set; }
-
-        /// <summary>The image size asked for by the last RequestImageFromAreaSelection (0 for RequestRegionFromViewer).</summary>
-        public int LastRequestedImageSize { get; private set; }
-
         /// <summary>How often the viewer was set back to its default control.</summary>
         public int ResetToDefaultControlCount { get; private set; }
 
@@ -46,19 +40,16 @@ namespace Maps.Plugins.Data.Services.Annotations
 
         public Task<ViewerStagePositionEventArgs> RequestStagePoint(StagePointGraphic graphic)
         {
-            LastStagePointGraphic = graphic;
             return stagePoints.Request(OnStagePointAnswered);
         }
 
         public Task<AreaSelectionDetails> RequestImageFromAreaSelection(int maxImageSize)
         {
-            LastRequestedImageSize = maxImageSize;
             return areaSelections.Request(null);
         }
 
         public Task<AreaSelectionDetails> RequestRegionFromViewer()
         {
-            LastRequestedImageSize = 0;
             return areaSelections.Request(null);
         }
 
@@ -82,12 +73,6 @@ namespace Maps.Plugins.Data.Services.Annotations
         public void AnswerStagePoint(ViewerStagePositionEventArgs answer)
         {
             stagePoints.Answer(answer, OnStagePointAnswered);
-        }
-
-        /// <summary>Answers the pending (or the next) area request (image or region).</summary>
-        public void AnswerAreaSelection(AreaSelectionDetails answer)
-        {
-            areaSelections.Answer(answer, null);
         }
 
         /// <summary>Answers the pending (or the next) line request.</summary>

@@ -12,11 +12,8 @@ namespace Maps.Plugins.Interfaces.Services
         public StagePointGraphic(List<Position> points, bool closePath)
         {
             Points = points;
-            ClosePath = closePath;
         }
 
         public List<Position> Points { get; }
-
-        public bool ClosePath { get; }
     }
 }

@@ -20,14 +20,8 @@ namespace Maps.Plugins.Services
         private Angle viewerRotation;
 
         public InMemoryViewerService()
-            : this(new FovRectangle(Length.Empty, Length.Empty, Length.FromMicrometers(100), Length.FromMicrometers(100), Angle.Empty, Angle.Empty))
         {
-        }
-
-        public InMemoryViewerService(FovRectangle fieldOfView)
-        {
-            this.fieldOfView = fieldOfView;
-            LayerSelectionEnabled = true;
+            this.fieldOfView = new FovRectangle(Length.Empty, Length.Empty, Length.FromMicrometers(100), Length.FromMicrometers(100), Angle.Empty, Angle.Empty);
         }
 
         public event EventHandler<AreaSelectionMadeEventArgs> AreaSelectionMade;
@@ -43,20 +37,11 @@ namespace Maps.Plugins.Services
             get { return viewerRotation; }
         }
 
-        /// <summary>Whether the user can select layers in the viewer (SetLayerSelectionState).</summary>
-        public bool LayerSelectionEnabled { get; private set; }
-
         /// <summary>The layer the view was last centred on (CenterOn or CenterAndZoomOn), or null.</summary>
         public ILayer LastCenteredLayer { get; private set; }
 
         /// <summary>Makes the image GetImageFromFov answers with (null: a blank image).</summary>
         public Func<FovRectangle, Length, Bitmap> ImageProvider { get; set; }
-
-        /// <summary>Sets the field of view (e.g. the host's start view).</summary>
-        public void SetFieldOfView(FovRectangle value)
-        {
-            fieldOfView = value;
-        }
 
         /// <summary>The user dragged an area: raises AreaSelectionMade.</summary>
         public void MakeAreaSelection(ViewerDragData dragData)
@@ -134,7 +119,6 @@ namespace Maps.Plugins.Services
 
         public void SetLayerSelectionState(bool enabled)
         {
-            LayerSelectionEnabled = enabled;
         }
 
         public Bitmap GetImageFromFov(FovRectangle fieldOfView, Length pixelSize)

@@ -6,14 +6,6 @@ namespace Maps.Plugins.Services
     /// <summary>A licence that is never activated (what RefusingLicenseService hands out).</summary>
     public sealed class RefusedLicense : ILicense
     {
-        public RefusedLicense(LicenseOptionName option)
-        {
-            Option = option;
-        }
-
-        /// <summary>The option this licence is for.</summary>
-        public LicenseOptionName Option { get; }
-
         public bool IsActivated
         {
             get { return false; }

@@ -26,7 +26,7 @@ namespace Maps.Plugins.Services
         public ILicense GetLicense(LicenseOptionName option)
         {
             requestedOptions.Add(option);
-            return new RefusedLicense(option);
+            return new RefusedLicense();
         }
     }
 }

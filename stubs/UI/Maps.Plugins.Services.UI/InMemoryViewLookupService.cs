@@ -11,28 +11,9 @@ namespace Maps.Plugins.Services.UI
     {
         private readonly Dictionary<Type, Func<object>> views = new Dictionary<Type, Func<object>>();
 
-        /// <summary>The view model types that have a view, in no particular order.</summary>
-        public ICollection<Type> RegisteredViewModelTypes => views.Keys;
-
         public void RegisterView<TViewModel>(Func<object> createView)
         {
             views[typeof(TViewModel)] = createView ?? throw new ArgumentNullException(nameof(createView));
-        }
-
-        public bool IsRegistered(Type viewModelType)
-        {
-            return views.ContainsKey(viewModelType);
-        }
-
-        /// <summary>Creates the view registered for the view model type (WPF views cannot be created under Mono).</summary>
-        public object CreateView(Type viewModelType)
-        {
-            if (!views.TryGetValue(viewModelType, out var createView))
-            {
-                throw new InvalidOperationException($"No view is registered for {viewModelType}.");
-            }
-
-            return createView();
         }
     }
 }

@@ -17,9 +17,6 @@ namespace Maps.Plugins.Services.UI
 
         public IWorkflow CurrentWorkflow { get; private set; }
 
-        /// <summary>The panel size last asked for with ChangePanelSize (null before).</summary>
-        public RequestedWorkflowPanelSize? PanelSize { get; private set; }
-
         public event EventHandler WorkflowEnded;
 
         public void AddWorkflow(IWorkflow workflow)
@@ -37,7 +34,6 @@ namespace Maps.Plugins.Services.UI
 
         public void ChangePanelSize(RequestedWorkflowPanelSize size)
         {
-            PanelSize = size;
         }
 
         /// <summary>

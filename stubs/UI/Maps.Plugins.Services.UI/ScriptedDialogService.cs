@@ -50,16 +50,6 @@ namespace Maps.Plugins.Services.UI
             }
         }
 
-        /// <summary>Forgets the dialogs shown and the replies still queued.</summary>
-        public void Clear()
-        {
-            lock (sync)
-            {
-                dialogs.Clear();
-                replies.Clear();
-            }
-        }
-
         #region IDialogService
 
         public MessageDialog.Result ShowMessage(string title, string message,
@@ -69,7 +59,6 @@ namespace Maps.Plugins.Services.UI
             var shown = new ShownDialog(ShownDialogKind.Message, title, message)
             {
                 ButtonPreset = buttonPreset,
-                Icon = icon,
                 Result = NextReply(buttonPreset),
             };
             Record(shown);
@@ -80,7 +69,6 @@ namespace Maps.Plugins.Services.UI
         {
             Record(new ShownDialog(ShownDialogKind.UnexpectedError, "Unexpected error", message)
             {
-                Icon = MessageDialog.DialogIcon.Error,
                 Exception = exception,
             });
         }
@@ -88,7 +76,6 @@ namespace Maps.Plugins.Services.UI
         public IProgressDialogViewModel<IProgressContentViewModel> ShowWaitingDialog(string message, string title)
         {
             var dialog = new ProgressDialogViewModel(title, message);
-            dialog.Open();
             Record(new ShownDialog(ShownDialogKind.WaitingDialog, title, message) { Content = dialog });
             return dialog;
         }

@@ -22,8 +22,6 @@ namespace Maps.Plugins.Services.UI
 
         public MessageDialog.ButtonPreset ButtonPreset { get; set; }
 
-        public MessageDialog.DialogIcon Icon { get; set; }
-
         /// <summary>The answer given (None for dialogs that answer nothing).</summary>
         public MessageDialog.Result Result { get; set; }
 

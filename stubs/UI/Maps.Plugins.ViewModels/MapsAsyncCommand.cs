@@ -17,7 +17,6 @@ namespace Maps.Plugins.ViewModels
         {
             this.execute = execute ?? throw new ArgumentNullException(nameof(execute));
             Name = name;
-            LogExecution = logExecution;
         }
 
         public MapsAsyncCommand(Action<object> execute, string name, bool logExecution = true)
@@ -26,9 +25,6 @@ namespace Maps.Plugins.ViewModels
         }
 
         public string Name { get; }
-
-        /// <summary>Whether the host logs each execution; the stand-in does not log.</summary>
-        public bool LogExecution { get; }
 
         /// <summary>The task of the last Execute (null before the first); a test can await it.</summary>
         public Task ExecutionTask { get; private set; }

@@ -24,12 +24,9 @@ namespace Maps.Plugins.ViewModels
             this.execute = execute ?? throw new ArgumentNullException(nameof(execute));
             this.canExecute = canExecute;
             Name = name;
-            LogExecution = logExecution;
         }
 
         public string Name { get; }
-
-        public bool LogExecution { get; }
 
         public event EventHandler CanExecuteChanged;
 
