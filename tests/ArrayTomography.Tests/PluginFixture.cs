@@ -22,6 +22,9 @@ using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels;
 using SystemWrapper.Diagnostics;
 using SystemWrapper.IO;
 
+// The plug-in's clean-up service and the stand-in job directors work on timers and the thread pool: one test at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ArrayTomography.Tests
 {
     /// <summary>
