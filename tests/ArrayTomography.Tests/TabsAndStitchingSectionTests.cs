@@ -9,6 +9,7 @@ using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager;
 using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels;
 using Xunit;
 using static ArrayTomography.Tests.TabsAndStitchingTests;
+using static ArrayTomography.Tests.WorkflowTests;
 
 namespace ArrayTomography.Tests
 {
@@ -32,7 +33,7 @@ namespace ArrayTomography.Tests
         public void SectionTab_ShowsTheSelectedSectionAndTurnsIt()
         {
             var vm = NewSectionControlViewModel();
-            var sections = NewSections(f, 3);
+            var sections = CreateSections(f, 3);
 
             f.Selection.SelectLayer(sections[1]);
             Assert.True(vm.IsArrayTomoSection);
@@ -69,7 +70,7 @@ namespace ArrayTomography.Tests
         public void SectionGroupTab_CountsTheSectionsLeft()
         {
             var vm = NewSectionGroupViewModel();
-            var sections = NewSections(f, 3);
+            var sections = CreateSections(f, 3);
 
             f.Selection.SelectLayer(f.ArrayTomoLayerHelper.CurrentSectionGroup);
             Assert.Equal(3, vm.AvailableSections);
@@ -82,7 +83,7 @@ namespace ArrayTomography.Tests
         public void SectionHopper_StepsThroughTheSectionsAndBringsThemIntoView()
         {
             var hopper = NewSectionGroupViewModel().SectionHopperViewModel;
-            var sections = NewSections(f, 3);
+            var sections = CreateSections(f, 3);
             f.Selection.SelectLayer(f.ArrayTomoLayerHelper.CurrentSectionGroup);
             Assert.Equal(sections[0].DisplayName, hopper.CurrentSectionName);
             Assert.False(hopper.SelectPreviousSectionCommand.CanExecute(null));
@@ -115,7 +116,7 @@ namespace ArrayTomography.Tests
         public void AreaMenu_AreaInsideASection_MakesATileSetArrayThere()
         {
             var vm = NewMouseDragContextMenuViewModel();
-            var sections = NewSections(f, 3);
+            var sections = CreateSections(f, 3);
 
             f.Viewer.MakeAreaSelection(new ViewerDragData(10e-6, 0.0, Length.FromMicrometers(100), Length.FromMicrometers(80), Angle.Empty));
             Assert.True(vm.SelectionInSection);
@@ -133,7 +134,7 @@ namespace ArrayTomography.Tests
         public void AreaMenu_AreaOutsideEverySection_SaysNoSectionFound()
         {
             var vm = NewMouseDragContextMenuViewModel();
-            NewSections(f, 2);
+            CreateSections(f, 2);
 
             f.Viewer.MakeAreaSelection(new ViewerDragData(500e-6, 0.0, Length.FromMicrometers(100), Length.FromMicrometers(80), Angle.Empty));
             Assert.False(vm.SelectionInSection);

@@ -381,24 +381,12 @@ namespace ArrayTomography.Tests
 
         #region Helpers
 
-        /// <summary>Sections (see NewSections) and a tile set array over them, selected.</summary>
+        /// <summary>Sections (see WorkflowTests.CreateSections) and a tile set array over them, selected.</summary>
         internal static ILayerGroup NewTileSetArray(PluginFixture fixture, int sections)
         {
-            NewSections(fixture, sections);
+            WorkflowTests.CreateSections(fixture, sections);
             fixture.TileSetArrayCreationService.CreateTileSetArray();
             return (ILayerGroup)fixture.Selection.CurrentLayer;
-        }
-
-        /// <summary>A sample array with sections of 400 x 300 um, centred 1000 um apart along X from the origin.</summary>
-        internal static IAnnotationLayer[] NewSections(PluginFixture fixture, int sections)
-        {
-            fixture.ArrayTomoLayerCreationService.CreateNewSampleArrayGroup();
-            var group = fixture.ArrayTomoLayerHelper.CurrentSectionGroup;
-            return Enumerable.Range(0, sections)
-                .Select(i => fixture.ArrayTomoLayerCreationService.CreateSectionLayer(group,
-                    new Position(Length.FromMicrometers(1000 * i), Length.Empty), Length.FromMicrometers(400),
-                    Length.FromMicrometers(300), Angle.Empty, Angle.Empty, fixture.AnnotationManager))
-                .ToArray();
         }
 
         internal static void WaitFor(Func<bool> condition)
