@@ -93,7 +93,7 @@ namespace Host
         /// The host's catalog: an AssemblyCatalog over the plug-in assembly. Mono has no WPF (PresentationFramework), so
         /// the assembly's views cannot load and the AssemblyCatalog fails: MEF then reads its other types one by one.
         /// </summary>
-        private static ComposablePartCatalog Catalog(string assemblyPath)
+        public static ComposablePartCatalog Catalog(string assemblyPath)
         {
             var catalog = new AssemblyCatalog(assemblyPath);
             try

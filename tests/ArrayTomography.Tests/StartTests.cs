@@ -1,9 +1,7 @@
 using System;
 using System.ComponentModel.Composition.Hosting;
-using System.ComponentModel.Composition.Primitives;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Maps.Common.PluginHelpers;
 using Maps.Licensing.Interfaces;
 using Maps.Plugins.Interfaces;
@@ -61,33 +59,11 @@ namespace ArrayTomography.Tests
             Assert.True(ArrayTomoPluginManager.Online);
         }
 
-        // As the example host: an AssemblyCatalog over the plug-in assembly; under Mono (no WPF) its views cannot load,
-        // so MEF reads the assembly's other types one by one.
+        // As the host does: the example host's catalog over the plug-in assembly, importing IPluginFactory.
         private static IPluginFactory[] PluginsFoundByMef()
         {
-            ComposablePartCatalog catalog = new AssemblyCatalog(typeof(ArrayTomoPluginManager).Assembly);
-            try
-            {
-                catalog.Parts.ToList();
-            }
-            catch (ReflectionTypeLoadException e)
-            {
-                catalog = new TypeCatalog(e.Types.Where(t => t != null && HasExports(t)));
-            }
-
+            var catalog = Host.Program.Catalog(typeof(ArrayTomoPluginManager).Assembly.Location);
             return new CompositionContainer(catalog).GetExportedValues<IPluginFactory>().ToArray();
-        }
-
-        private static bool HasExports(Type type)
-        {
-            try
-            {
-                return new TypeCatalog(type).Parts.Any(part => part.ExportDefinitions.Any());
-            }
-            catch (Exception e) when (e is TypeLoadException || e is FileNotFoundException)
-            {
-                return false;
-            }
         }
     }
 }
