@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using Maps.Plugins.Interfaces;
@@ -39,11 +40,13 @@ namespace ArrayTomography.Tests
             Assert.True(vm.IsArrayTomoSection);
             Assert.Equal(2, vm.SectionIndex);
 
-            vm.SectionRotation = Angle.FromDegrees(30);
+            // As the tab's rotation text box does: the typed text through Angle's converter.
+            var text = TypeDescriptor.GetConverter(typeof(Angle));
+            vm.SectionRotation = (Angle)text.ConvertFromInvariantString("30");
             Assert.Equal(30.0, sections[1].Rotation.Degrees, 6);
 
             sections[1].Rotation = Angle.FromDegrees(45);
-            Assert.Equal(45.0, vm.SectionRotation.Degrees, 6);
+            Assert.Equal("45", text.ConvertToInvariantString(vm.SectionRotation));
 
             f.Selection.SelectLayer(f.ArrayTomoLayerHelper.CurrentSectionGroup);
             Assert.False(vm.IsArrayTomoSection);

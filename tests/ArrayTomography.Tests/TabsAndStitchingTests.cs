@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -301,13 +302,16 @@ namespace ArrayTomography.Tests
         #region Stitch All
 
         [Fact]
-        public void StitchAll_RefusedLicenceKeepsItHidden()
+        public void StitchAll_RefusedLicenceKeepsItHiddenWhenAnArrayIsSelected()
         {
             var vm = NewStitchAllViewModel();
+            var changed = new List<string>();
+            vm.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
             var array = NewTileSetArray(f, 2);
             f.AcquisitionRequests.RequestAcquisition(array.Layers.Select(l => l.Guid));
 
             Assert.True(f.TileSetArraySelectionService.IsTileSetArrayCurrentlySelected);
+            Assert.Contains(nameof(vm.StitchAllVisible), changed);
             Assert.False(vm.StitchAllVisible);
             Assert.Contains(LicenseOptionName.MapsPlus, f.License.RequestedOptions);
         }

@@ -18,13 +18,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Plugin
         private IArrayTomoLayerTypeIdentifierService arrayTomoHelper => Manager.ServiceLocator.ATServices.GetService<IArrayTomoLayerTypeIdentifierService>();
 
 
-        public TileSetArrayResultsControlPlugin()
-        {
-            Control = new TileSetArrayResultsControl()
-            {
-                DataContext = new StitchAllViewModel()
-            };
-        }
+        private Control control;
         #region IPluginDescriptor
 
         public Guid PluginGuid => PluginGuidHolder.Guid;
@@ -33,7 +27,11 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Plugin
 
         #region ILayerEditHeader
 
-        public Control Control { get; }
+        // Built when the host first asks for it: its view model needs the services the plug-in registers once active.
+        public Control Control => control ?? (control = new TileSetArrayResultsControl()
+            {
+                DataContext = new StitchAllViewModel()
+            });
 
         public string Header => "RESULTS";
 
@@ -46,7 +44,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Plugin
 
         public bool CanServe(ILayerGroup item)
         {
-            return (((ILayerPluginInfo)item).PluginGuid == PluginGuid && arrayTomoHelper.GetArrayTomoLayerType(item) ==
+            return (((ILayerPluginInfo)item).PluginGuid == PluginGuid && arrayTomoHelper?.GetArrayTomoLayerType(item) ==
                    ArrayTomoLayerType.TilesetArrayGroup);
         }
         #endregion

@@ -1,10 +1,13 @@
 // Stand-in for the host's angle value type (Rendario.Applications.Perseus.Base.Types): an angle held in radians,
-// with degree/radian conversions, arithmetic and equality.
+// with degree/radian conversions, arithmetic and equality, and a converter to and from text in degrees (for a bound text box).
 using System;
+using System.ComponentModel;
+using System.Globalization;
 
 namespace Rendario.Applications.Perseus.Base.Types
 {
     [Serializable]
+    [TypeConverter(typeof(AngleConverter))]
     public struct Angle : IEquatable<Angle>
     {
         private readonly double radians;
@@ -83,6 +86,31 @@ namespace Rendario.Applications.Perseus.Base.Types
         public override string ToString()
         {
             return FormattableString.Invariant($"{this.Degrees} deg");
+        }
+    }
+
+    /// <summary>
+    /// Converts an angle to and from its value in degrees as text.
+    /// </summary>
+    public class AngleConverter : TypeConverter
+    {
+        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+        {
+            return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
+        }
+
+        public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
+        {
+            return value is string text
+                ? Angle.FromDegrees(double.Parse(text, NumberStyles.Float, culture ?? CultureInfo.CurrentCulture))
+                : base.ConvertFrom(context, culture, value);
+        }
+
+        public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
+        {
+            return value is Angle angle && destinationType == typeof(string)
+                ? angle.Degrees.ToString(culture ?? CultureInfo.CurrentCulture)
+                : base.ConvertTo(context, culture, value, destinationType);
         }
     }
 }

@@ -66,7 +66,11 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
 
             StitchAllCommand = new MapsCommand(_ => StitchAll(), IsStitchAllEnabled, "StitchAllCommand", false);
 
-            tileSetArraySelectionService.TileSetArraySelected += (sender, args) => StitchAllCommand.RaiseCanExecuteChanged();
+            tileSetArraySelectionService.TileSetArraySelected += (sender, args) =>
+            {
+                StitchAllCommand.RaiseCanExecuteChanged();
+                OnPropertyChanged(nameof(StitchAllVisible));
+            };
         }
 
         private void StitchAll()
