@@ -56,9 +56,9 @@ namespace ArrayTomography.Tests
         public readonly JobEngineService JobEngines = new JobEngineService();
         public readonly ProcessingJobDirector ProcessingJobDirector;
         public readonly JobQueueIsBusyService JobQueueIsBusy;
-        public readonly StitchingService Stitching = new StitchingService();
+        public readonly StitchingService Stitching;
         public readonly ImageProcessingService ImageProcessing = new ImageProcessingService();
-        public readonly ImageDataService ImageData = new ImageDataService();
+        public readonly ImageDataService ImageData;
         public readonly TileLayerCreationService TileLayerCreation;
         public readonly TileLayerCollectionSyncService TileLayerCollectionSync = new TileLayerCollectionSyncService();
         public readonly MicroscopeManager Microscope = new MicroscopeManager(Guid.NewGuid()) { IsConnected = true };
@@ -94,6 +94,8 @@ namespace ArrayTomography.Tests
             ConfigurationProvider = new RecordingConfigurationProvider(TempFolder);
             AcquisitionRequests = new AcquisitionRequestService(Layers, AcquisitionJobDirector);
             ProcessingJobDirector = new ProcessingJobDirector(JobEngines);
+            Stitching = new StitchingService(ProcessingJobDirector);
+            ImageData = new ImageDataService(Layers);
             JobQueueIsBusy = new JobQueueIsBusyService(AcquisitionJobDirector);
             TileLayerCreation = new TileLayerCreationService(Layers, Selection);
             TileLayerManager = new TileLayerManager(Microscope.PluginGuid, Microscope);

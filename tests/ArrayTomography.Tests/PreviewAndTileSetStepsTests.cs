@@ -159,6 +159,25 @@ namespace ArrayTomography.Tests
             Assert.All(expected.Zip(queued, (g, j) => j.Contains(g)), b => Assert.True(b));
         }
 
+        [Fact]
+        public void AcquireTileSetArrays_JobRunningClearsWhenTheQueueIsDone()
+        {
+            var f = new PluginFixture();
+            CreateSections(f, 2);
+            var workflow = CreateSelectableWorkflow(f);
+            f.WorkflowService.StartWorkflow(workflow);
+            workflow.MoveNext();
+            workflow.MoveNext();
+            var vm = new AcquireTileSetArraysViewModel(f.AcquireTileSetsStep);
+            f.TileSetArrayCreationService.CreateTileSetArray();
+            vm.AcquireTileSetArraysCommand.Execute(null);
+            Assert.True(vm.JobRunning);
+
+            f.AcquisitionJobDirector.Start();
+
+            Assert.False(vm.JobRunning);
+        }
+
         private static (PluginFixture, List<IAnnotationLayer>, SectionPreviewStepViewModel) StartOnPreviews(int sectionCount)
         {
             var f = new PluginFixture();

@@ -253,6 +253,28 @@ namespace ArrayTomography.Tests
             }
         }
 
+        [Fact]
+        public void StitchDuringAcquisition_AcquiredArrayIsStitchedThenItsResultsFolderOpens()
+        {
+            var process = new RecordingProcess();
+            var vm = new TileSetArrayControlViewModel(f.Dialogs, f.Dialogs, f.Selection, f.ArrayTomoLayerHelper, f.TileSetArrayService,
+                f.TileSetArrayCreationService, f.Application, f.ArrayTomoDataService, f.ProcessingJobDirector,
+                f.ArrayTomoLayerTypeIdentifierService, f.TileSetArraySelectionService, process, f.PathWrap, f.DirectoryWrap,
+                f.AcquisitionJobDirector, f.Layers, f.ArrayTomoLayerCreationService, f.LayerDeletionHelper, f.LoggingService);
+            var settings = vm.ParallelStitchAllSettingsVM;
+            var array = NewTileSetArray(f, 2);
+            settings.StitchDuringAcquisitionChecked = true;
+
+            f.AcquisitionRequests.RequestAcquisition(array.Layers.Select(l => l.Guid));
+
+            Assert.True(f.ProcessingJobDirector.WaitUntilIdle(TimeSpan.FromSeconds(10)));
+            var folder = Path.Combine(f.TempFolder, array.DisplayName);
+            Assert.Equal(2, Directory.GetFiles(folder, "* (stitched).tif").Length);
+            Assert.True(settings.StitchedResultsAvailable);
+            settings.OpenStitchedResultsDirectoryCommand.Execute(null);
+            Assert.Equal(folder, process.StartInfo?.FileName);
+        }
+
         #endregion
 
         #region StitchAllAdjustmentJobEngine

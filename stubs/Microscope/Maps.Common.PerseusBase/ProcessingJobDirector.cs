@@ -1,7 +1,8 @@
 // Stand-in for the host's processing job director (Maps.Common.PerseusBase): an in-memory queue that runs each queued
-// job, one at a time in queue order, on the first added job engine that can serve it, and relays the engine's outcome
-// (JobStarted, then JobCompleted, JobStopped or Error). Engines may finish on another thread (StitchAllAdjustmentJobEngine
-// works on the thread pool): the events are raised on the thread the engine reports on; WaitUntilIdle waits for the queue.
+// job, one at a time in queue order, on the first added job engine that can serve it (a ProcessingJob of the host's
+// own, e.g. a stitch, it runs itself), and relays the outcome (JobStarted, then JobCompleted, JobStopped or Error).
+// Engines may finish on another thread (StitchAllAdjustmentJobEngine works on the thread pool): the events are raised on
+// the thread the engine reports on; WaitUntilIdle waits for the queue.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -97,6 +98,23 @@ namespace Maps.Common.PerseusBase
                 job = this.waiting.Dequeue();
                 engine = this.engineService.FindEngine(job);
                 this.currentJob = job;
+            }
+
+            if (job is ProcessingJob ownJob)
+            {
+                this.JobStarted?.Invoke(this, new JobEventArgs(job));
+                Exception error = null;
+                try
+                {
+                    ownJob.Run();
+                }
+                catch (Exception ex)
+                {
+                    error = ex;
+                }
+
+                this.Finish(job, null, error);
+                return;
             }
 
             if (engine == null || !engine.CheckPrerequisites(job, out _) || !engine.CanStart)

@@ -1,8 +1,10 @@
 // Stand-in for the host's stitching service (Maps.Plugins.Interfaces.Services). It keeps every stitch job it is asked
-// for (StitchJobs) and does it at once: a tile layer is ready once it has acquired tiles, and stitching it writes a TIFF
-// of its tile grid (Columns x Rows tiles of TilePixels x TilePixels, mid grey; there are no real tile images here) to the
-// output file, making the folder if needed. Stitch-and-adjust-all stitches each layer to "<name> (stitched).tif" in the
-// folder, then grows every result's canvas to the largest one (IOpenCV.BloatImage), as the adjustment job does.
+// for (StitchJobs) and queues it as a processing job (ProcessingJob) with the processing job director, which runs it
+// and reports it (JobCompleted): a tile layer is ready once it has acquired tiles, and stitching it writes a TIFF of its
+// tile grid (Columns x Rows tiles of TilePixels x TilePixels, mid grey; there are no real tile images here) to the
+// output file, making the folder if needed. Stitch-and-adjust-all queues a stitch of each layer to
+// "<name> (stitched).tif" in the folder, then one more job that grows every result's canvas to the largest one
+// (IOpenCV.BloatImage), as the adjustment job does. Without a director given, it queues to a director of its own.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -10,6 +12,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using Maps.Common.OpenCV;
+using Maps.Common.PerseusBase;
 using Maps.Plugins.Interfaces;
 
 namespace Maps.Plugins.Interfaces.Services
@@ -17,16 +20,18 @@ namespace Maps.Plugins.Interfaces.Services
     public class StitchingService : IStitchingService
     {
         private readonly IOpenCV openCV;
+        private readonly IProcessingJobDirector processingJobDirector;
         private readonly List<QueueStitchJobParameters> stitchJobs = new List<QueueStitchJobParameters>();
 
-        public StitchingService()
-            : this(new OpenCV())
+        public StitchingService(IProcessingJobDirector processingJobDirector = null)
+            : this(new OpenCV(), processingJobDirector)
         {
         }
 
-        public StitchingService(IOpenCV openCV)
+        public StitchingService(IOpenCV openCV, IProcessingJobDirector processingJobDirector)
         {
             this.openCV = openCV ?? throw new ArgumentNullException(nameof(openCV));
+            this.processingJobDirector = processingJobDirector ?? new ProcessingJobDirector(new JobEngineService());
         }
 
         /// <summary>The width and height, in pixels, of one tile in a stitched image; 64 by default.</summary>
@@ -70,6 +75,11 @@ namespace Maps.Plugins.Interfaces.Services
                 return;
             }
 
+            this.processingJobDirector.QueueJob(new ProcessingJob("Adjust stitched results", () => this.AdjustAll(files)));
+        }
+
+        private void AdjustAll(List<string> files)
+        {
             var sizes = files.Select(f => this.openCV.GetImageSize(f)).ToList();
             var largest = new OpenCvSharp.Size(sizes.Max(s => s.Width), sizes.Max(s => s.Height));
             for (int i = 0; i < files.Count; i++)
@@ -95,7 +105,8 @@ namespace Maps.Plugins.Interfaces.Services
 
             if (!string.IsNullOrEmpty(parameters.OutputFileName) && parameters.TileLayer != null)
             {
-                this.WriteStitchedImage(parameters.TileLayer, parameters.OutputFileName);
+                this.processingJobDirector.QueueJob(new ProcessingJob("Stitch " + parameters.TileLayer.DisplayName,
+                    () => this.WriteStitchedImage(parameters.TileLayer, parameters.OutputFileName)));
             }
         }
 
