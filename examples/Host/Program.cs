@@ -47,6 +47,7 @@ namespace Host
             var selection = new SelectionService(layers);
             var acquisitionJobDirector = new AcquisitionJobDirector();
             var jobEngines = new JobEngineService();
+            var processingJobDirector = new ProcessingJobDirector(jobEngines);
             var log = new MemoryLoggingService();
             var license = new RefusingLicenseService();
             var ui = new RecordingUIPopulationService();
@@ -59,8 +60,8 @@ namespace Host
                 new InMemoryHotKeysService(), new InMemoryWorkflowService(), new InMemoryViewLookupService(),
                 new InMemorySystemLockService(), new InMemoryConfigurationService(), acquisitionJobDirector,
                 new AcquisitionRequestService(layers, acquisitionJobDirector), jobEngines,
-                new ProcessingJobDirector(jobEngines), new JobQueueIsBusyService(acquisitionJobDirector),
-                new StitchingService(), new ImageProcessingService(), new ImageDataService(),
+                processingJobDirector, new JobQueueIsBusyService(acquisitionJobDirector),
+                new StitchingService(processingJobDirector), new ImageProcessingService(), new ImageDataService(layers),
                 new TileLayerCreationService(layers, selection), new TileLayerCollectionSyncService(),
                 microscope, new TileLayerManager(microscope.PluginGuid, microscope));
 

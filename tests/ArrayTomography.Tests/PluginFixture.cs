@@ -212,8 +212,8 @@ namespace ArrayTomography.Tests
         public CreateTileSetArraysStep CreateTileSetArraysStep;
         public AcquireTileSetsStep AcquireTileSetsStep;
 
-        /// <summary>The tile set array tab's view model as ArrayTomoPlugin.InitializeOnlineComponents builds it.</summary>
-        public TileSetArrayControlViewModel CreateTileSetArrayControlViewModel()
+        /// <summary>The tile set array tab's view model as ArrayTomoPlugin.InitializeOnlineComponents builds it (with another process, if given).</summary>
+        public TileSetArrayControlViewModel CreateTileSetArrayControlViewModel(SystemInterface.Diagnostics.IProcess process = null)
         {
             return new TileSetArrayControlViewModel(Dialogs, Dialogs,
                 Selection,
@@ -225,7 +225,7 @@ namespace ArrayTomography.Tests
                 ProcessingJobDirector,
                 ArrayTomoLayerTypeIdentifierService,
                 TileSetArraySelectionService,
-                ProcessWrap,
+                process ?? ProcessWrap,
                 PathWrap,
                 DirectoryWrap,
                 AcquisitionJobDirector,

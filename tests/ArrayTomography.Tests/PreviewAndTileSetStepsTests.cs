@@ -134,12 +134,7 @@ namespace ArrayTomography.Tests
         {
             var f = new PluginFixture();
             var sections = CreateSections(f, 2);
-            var workflow = CreateSelectableWorkflow(f);
-            f.WorkflowService.StartWorkflow(workflow);
-            workflow.MoveNext();
-            workflow.MoveNext();
-            // built once its step is open: its list refresh on opening goes through WPF's Application.Current
-            var vm = new AcquireTileSetArraysViewModel(f.AcquireTileSetsStep);
+            var vm = OpenAcquireTileSetArrays(f);
             f.TileSetArrayCreationService.CreateTileSetArray();
             f.TileSetArrayCreationService.CreateTileSetArray();
             var arrays = TileSetArrays(f);
@@ -164,11 +159,7 @@ namespace ArrayTomography.Tests
         {
             var f = new PluginFixture();
             CreateSections(f, 2);
-            var workflow = CreateSelectableWorkflow(f);
-            f.WorkflowService.StartWorkflow(workflow);
-            workflow.MoveNext();
-            workflow.MoveNext();
-            var vm = new AcquireTileSetArraysViewModel(f.AcquireTileSetsStep);
+            var vm = OpenAcquireTileSetArrays(f);
             f.TileSetArrayCreationService.CreateTileSetArray();
             vm.AcquireTileSetArraysCommand.Execute(null);
             Assert.True(vm.JobRunning);
@@ -176,6 +167,16 @@ namespace ArrayTomography.Tests
             f.AcquisitionJobDirector.Start();
 
             Assert.False(vm.JobRunning);
+        }
+
+        private static AcquireTileSetArraysViewModel OpenAcquireTileSetArrays(PluginFixture f)
+        {
+            var workflow = CreateSelectableWorkflow(f);
+            f.WorkflowService.StartWorkflow(workflow);
+            workflow.MoveNext();
+            workflow.MoveNext();
+            // built once its step is open: its list refresh on opening goes through WPF's Application.Current
+            return new AcquireTileSetArraysViewModel(f.AcquireTileSetsStep);
         }
 
         private static (PluginFixture, List<IAnnotationLayer>, SectionPreviewStepViewModel) StartOnPreviews(int sectionCount)

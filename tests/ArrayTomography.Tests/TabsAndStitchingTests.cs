@@ -213,10 +213,7 @@ namespace ArrayTomography.Tests
         public void OpenResultsFolder_OpensTheArraysFolderOnlyWhenItExists(bool exists)
         {
             var process = new RecordingProcess();
-            var vm = new TileSetArrayControlViewModel(f.Dialogs, f.Dialogs, f.Selection, f.ArrayTomoLayerHelper, f.TileSetArrayService,
-                f.TileSetArrayCreationService, f.Application, f.ArrayTomoDataService, f.ProcessingJobDirector,
-                f.ArrayTomoLayerTypeIdentifierService, f.TileSetArraySelectionService, process, f.PathWrap, f.DirectoryWrap,
-                f.AcquisitionJobDirector, f.Layers, f.ArrayTomoLayerCreationService, f.LayerDeletionHelper, f.LoggingService);
+            var vm = f.CreateTileSetArrayControlViewModel(process);
             var array = NewTileSetArray(f, 2);
             var folder = Path.Combine(f.TempFolder, array.DisplayName);
             if (exists)
@@ -257,10 +254,7 @@ namespace ArrayTomography.Tests
         public void StitchDuringAcquisition_AcquiredArrayIsStitchedThenItsResultsFolderOpens()
         {
             var process = new RecordingProcess();
-            var vm = new TileSetArrayControlViewModel(f.Dialogs, f.Dialogs, f.Selection, f.ArrayTomoLayerHelper, f.TileSetArrayService,
-                f.TileSetArrayCreationService, f.Application, f.ArrayTomoDataService, f.ProcessingJobDirector,
-                f.ArrayTomoLayerTypeIdentifierService, f.TileSetArraySelectionService, process, f.PathWrap, f.DirectoryWrap,
-                f.AcquisitionJobDirector, f.Layers, f.ArrayTomoLayerCreationService, f.LayerDeletionHelper, f.LoggingService);
+            var vm = f.CreateTileSetArrayControlViewModel(process);
             var settings = vm.ParallelStitchAllSettingsVM;
             var array = NewTileSetArray(f, 2);
             settings.StitchDuringAcquisitionChecked = true;

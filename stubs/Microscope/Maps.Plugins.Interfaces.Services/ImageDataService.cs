@@ -1,6 +1,6 @@
 // Stand-in for the host's image data service (Maps.Plugins.Interfaces.Services): the image pyramid of a tile layer of
-// the layer tree, the only layers with image data on the stand-in host. A tile is 64 x 64 pixels (as the stand-in
-// StitchingService draws it by default), so a pixel is the tile's field width over 64.
+// the layer tree, the only layers with image data on the stand-in host. A tile is StitchingService.TilePixels pixels
+// wide (as the stand-in stitching draws it), so a pixel is the tile's field width over that.
 using System;
 using Rendario.Types;
 
@@ -8,23 +8,21 @@ namespace Maps.Plugins.Interfaces.Services
 {
     public class ImageDataService : IImageDataService
     {
-        private const int TilePixels = 64;
         private readonly ILayersManagerService layersManagerService;
 
-        /// <param name="layersManagerService">The layer tree; without one, no layer is there.</param>
-        public ImageDataService(ILayersManagerService layersManagerService = null)
+        public ImageDataService(ILayersManagerService layersManagerService)
         {
             this.layersManagerService = layersManagerService;
         }
 
         public IImagePyramid GetPyramidForLayer(Guid layerGuid)
         {
-            if (!(this.layersManagerService?.FindLayer(layerGuid) is ITileLayer tileLayer))
+            if (!(this.layersManagerService.FindLayer(layerGuid) is ITileLayer tileLayer))
             {
                 throw new InvalidOperationException("There is no image data for the layer " + layerGuid + ".");
             }
 
-            var pixel = new Length(tileLayer.TileHfw.Meters / TilePixels);
+            var pixel = new Length(tileLayer.TileHfw.Meters / StitchingService.TilePixels);
             return new ImagePyramid(new SizeLength(pixel, pixel));
         }
 

@@ -4,7 +4,7 @@
 // tile grid (Columns x Rows tiles of TilePixels x TilePixels, mid grey; there are no real tile images here) to the
 // output file, making the folder if needed. Stitch-and-adjust-all queues a stitch of each layer to
 // "<name> (stitched).tif" in the folder, then one more job that grows every result's canvas to the largest one
-// (IOpenCV.BloatImage), as the adjustment job does. Without a director given, it queues to a director of its own.
+// (IOpenCV.BloatImage), as the adjustment job does.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -23,7 +23,7 @@ namespace Maps.Plugins.Interfaces.Services
         private readonly IProcessingJobDirector processingJobDirector;
         private readonly List<QueueStitchJobParameters> stitchJobs = new List<QueueStitchJobParameters>();
 
-        public StitchingService(IProcessingJobDirector processingJobDirector = null)
+        public StitchingService(IProcessingJobDirector processingJobDirector)
             : this(new OpenCV(), processingJobDirector)
         {
         }
@@ -31,11 +31,11 @@ namespace Maps.Plugins.Interfaces.Services
         public StitchingService(IOpenCV openCV, IProcessingJobDirector processingJobDirector)
         {
             this.openCV = openCV ?? throw new ArgumentNullException(nameof(openCV));
-            this.processingJobDirector = processingJobDirector ?? new ProcessingJobDirector(new JobEngineService());
+            this.processingJobDirector = processingJobDirector ?? throw new ArgumentNullException(nameof(processingJobDirector));
         }
 
-        /// <summary>The width and height, in pixels, of one tile in a stitched image; 64 by default.</summary>
-        public int TilePixels { get; set; } = 64;
+        /// <summary>The width and height, in pixels, of one tile in a stitched image.</summary>
+        public const int TilePixels = 64;
 
         /// <summary>The stitch jobs asked for, in order.</summary>
         public IList<QueueStitchJobParameters> StitchJobs
@@ -118,8 +118,8 @@ namespace Maps.Plugins.Interfaces.Services
                 Directory.CreateDirectory(directory);
             }
 
-            int width = (int)Math.Max(1L, (long)tileLayer.Columns) * this.TilePixels;
-            int height = (int)Math.Max(1L, (long)tileLayer.Rows) * this.TilePixels;
+            int width = (int)Math.Max(1L, (long)tileLayer.Columns) * TilePixels;
+            int height = (int)Math.Max(1L, (long)tileLayer.Rows) * TilePixels;
             using (var image = new Bitmap(width, height, PixelFormat.Format24bppRgb))
             {
                 using (var graphics = Graphics.FromImage(image))
