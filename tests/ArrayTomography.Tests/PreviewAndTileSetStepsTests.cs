@@ -155,16 +155,17 @@ namespace ArrayTomography.Tests
         }
 
         [Fact]
-        public void AcquireTileSetArrays_JobRunningClearsWhenTheQueueIsDone()
+        public void AcquireTileSetArrays_JobRunningStaysUntilTheHostTakesTheJobsOutOfTheQueue()
         {
             var f = new PluginFixture();
             CreateSections(f, 2);
             var vm = OpenAcquireTileSetArrays(f);
             f.TileSetArrayCreationService.CreateTileSetArray();
             vm.AcquireTileSetArraysCommand.Execute(null);
+            f.AcquisitionJobDirector.Start();
             Assert.True(vm.JobRunning);
 
-            f.AcquisitionJobDirector.Start();
+            f.AcquisitionJobDirector.DequeueJobs(f.AcquisitionJobDirector.QueuedJobs);
 
             Assert.False(vm.JobRunning);
         }

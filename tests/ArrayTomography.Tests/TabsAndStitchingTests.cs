@@ -251,7 +251,7 @@ namespace ArrayTomography.Tests
         }
 
         [Fact]
-        public void StitchDuringAcquisition_AcquiredArrayIsStitchedThenItsResultsFolderOpens()
+        public void StitchDuringAcquisition_AcquiredArrayIsStitchedThenCanBeFinalizedAndItsResultsFolderOpens()
         {
             var process = new RecordingProcess();
             var vm = f.CreateTileSetArrayControlViewModel(process);
@@ -265,6 +265,7 @@ namespace ArrayTomography.Tests
             var folder = Path.Combine(f.TempFolder, array.DisplayName);
             Assert.Equal(2, Directory.GetFiles(folder, "* (stitched).tif").Length);
             Assert.True(settings.StitchedResultsAvailable);
+            Assert.True(settings.FinalizeStitchedResultsEnabled);
             settings.OpenStitchedResultsDirectoryCommand.Execute(null);
             Assert.Equal(folder, process.StartInfo?.FileName);
         }

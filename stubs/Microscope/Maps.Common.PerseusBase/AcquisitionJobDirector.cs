@@ -1,8 +1,7 @@
 // Stand-in for the host's acquisition job director (Maps.Common.PerseusBase): an in-memory job queue. It holds the jobs
 // given to it (scheduled = queued for acquisition, or not), runs jobs synchronously when asked (Start, PreemptJob,
 // RunJobs) and raises its events as it goes. State: Running while it runs a job; Loaded when it holds scheduled jobs
-// left to run; Idle otherwise (also once every scheduled job has run). A job that has run is Completed and can no longer
-// be started.
+// (waiting or done); Idle otherwise. A job that has run is Completed and can no longer be started.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -203,7 +202,7 @@ namespace Maps.Common.PerseusBase
             {
                 newState = this.running
                     ? JobState.Running
-                    : this.jobs.Any(j => j.IsScheduled && j.CanBeStarted) ? JobState.Loaded : JobState.Idle;
+                    : this.jobs.Any(j => j.IsScheduled) ? JobState.Loaded : JobState.Idle;
                 if (newState == this.state)
                 {
                     return;
