@@ -232,14 +232,7 @@ namespace Maps.Plugins.DataTypes.Layers.MicroscopeImageLayer
 
         protected override void MoveBy(Length xDelta, Length yDelta, Angle rDelta)
         {
-            var current = this.origin.ToBaseType();
-            this.Origin = new Position(
-                (current.X ?? Length.Empty) + xDelta,
-                (current.Y ?? Length.Empty) + yDelta,
-                current.Z,
-                current.R,
-                current.AT,
-                current.BT).ToPluginType();
+            this.Origin = MovedBy(this.origin.ToBaseType(), xDelta, yDelta).ToPluginType();
             if (rDelta != Angle.Empty)
             {
                 this.ScanRotation = (this.scanRotation.ToBaseType() + rDelta).ToPluginType();

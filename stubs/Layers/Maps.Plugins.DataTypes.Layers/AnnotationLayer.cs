@@ -125,14 +125,7 @@ namespace Maps.Plugins.DataTypes.Layers
 
         protected override void MoveBy(Length xDelta, Length yDelta, Angle rDelta)
         {
-            var current = this.origin;
-            this.Origin = new Position(
-                (current.X ?? Length.Empty) + xDelta,
-                (current.Y ?? Length.Empty) + yDelta,
-                current.Z,
-                current.R,
-                current.AT,
-                current.BT);
+            this.Origin = MovedBy(this.origin, xDelta, yDelta);
             this.Rotation = this.rotation + rDelta;
         }
     }

@@ -31,5 +31,11 @@ namespace Maps.Plugins.DataTypes.Layers
 
         /// <summary>Moves and turns the layer by the deltas (what a drag changes).</summary>
         protected abstract void MoveBy(Length xDelta, Length yDelta, Angle rDelta);
+
+        /// <summary>The position moved by the deltas; its Z, rotation and tilts are kept.</summary>
+        protected static Position MovedBy(Position current, Length xDelta, Length yDelta)
+        {
+            return new Position((current.X ?? Length.Empty) + xDelta, (current.Y ?? Length.Empty) + yDelta, current.Z, current.R, current.AT, current.BT);
+        }
     }
 }
