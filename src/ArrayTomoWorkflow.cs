@@ -402,9 +402,9 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             {
                 for (int i = index + 1; i < steps.Count; i++)
                 {
-                    nextStep = steps[i];
-                    if (!nextStep.SkipStep)
+                    if (!steps[i].SkipStep)
                     {
+                        nextStep = steps[i];
                         break;
                     }
                 }
@@ -422,9 +422,9 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             {
                 for (int i = index - 1; i >= 0; i--)
                 {
-                    prevStep = steps[i];
-                    if (!prevStep.SkipStep)
+                    if (!steps[i].SkipStep)
                     {
+                        prevStep = steps[i];
                         break;
                     }
                 }

@@ -25,6 +25,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
         private int sectionIndex;
         private Rendario.Applications.Perseus.Base.Types.Angle sectionRotation;
         private bool sectionLocked;
+        private SectionHopperViewModel sectionHopperViewModel;
 
         public bool IsArrayTomoSection
         {
@@ -73,7 +74,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
             }
         }
 
-        public SectionHopperViewModel SectionHopperViewModel => new SectionHopperViewModel(selectionService, layersManagerService, dialogService, arrayTomoHelper, loggingService, arrayTomoLayerTypeIdentifierService);
+        public SectionHopperViewModel SectionHopperViewModel => sectionHopperViewModel ??= new SectionHopperViewModel(selectionService, layersManagerService, dialogService, arrayTomoHelper, loggingService, arrayTomoLayerTypeIdentifierService);
 
         public SectionControlViewModel(
             ISelectionService selectionService,
@@ -131,7 +132,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
 
         private void TryUpdateSelectedSection()
         {
-            if (selectionService.CurrentLayer != null && selectionService.CurrentLayer is IAnnotationLayer)
+            if (IsArrayTomoSection && selectionService.CurrentLayer != null && selectionService.CurrentLayer is IAnnotationLayer)
             {
                 (selectionService.CurrentLayer as IAnnotationLayer).Rotation = SectionRotation;
             }

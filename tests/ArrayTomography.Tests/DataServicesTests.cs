@@ -369,6 +369,13 @@ namespace ArrayTomography.Tests
             Assert.Equal(3, loaded.SectionIndex);
             Assert.Equal(saved.Layers[0].LayerGuid, loaded.Layers[0].LayerGuid);
             Assert.Equal(loaded.Layers.ToList(), loaded.LayerData);   // changes to Layers still reach what is saved
+
+            // a copy saves its own layers and leaves the source's alone
+            var copy = new SectionParameters();
+            copy.CopyFrom(loaded);
+            copy.Layers.Add(new LayerData(Guid.NewGuid(), Guid.NewGuid()));
+            Assert.Equal(copy.Layers.ToList(), copy.LayerData);
+            Assert.Equal(2, loaded.LayerData.Count);
         }
 
         [Fact]
@@ -436,23 +443,26 @@ namespace ArrayTomography.Tests
         }
 
         [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void RefinementRegionTakesOutTheStageRotationAndFollowsASectionTransform(bool transformed)
+        [InlineData(1, 0)]
+        [InlineData(2, 0)]
+        [InlineData(1, -30)]
+        [InlineData(1, 150)]
+        public void RefinementRegionTakesOutTheStageRotationAndFollowsASectionTransform(double scale, double turn)
         {
             var f = new PluginFixture();
             f.ArrayTomoLayerCreationService.CreateNewSampleArrayGroup();
             var section = AddSection(f, 300, 0, rotation: 10, stageRotation: 90);
-            if (transformed)
-            {
-                ((AnnotationLayer)section).ApplyTransform(new Matrix(2, 0, 0, 2, 0, 0), "test");
-            }
+            var transform = Matrix.Identity;
+            transform.Scale(scale, scale);
+            transform.Rotate(turn);
+            ((AnnotationLayer)section).ApplyTransform(transform, "test");
 
             var region = f.RefinementPositioningService.GetTransformedSectionRegionWithAnyStageRotationRemoved(section);
 
-            var scale = transformed ? 2 : 1;
-            Assert.Equal(new[] { 0, 300.0 * scale, 200 * scale, 100 * scale, 100 },
+            var radians = turn * Math.PI / 180;
+            Assert.Equal(new[] { -300 * scale * Math.Sin(radians), 300 * scale * Math.Cos(radians), 200 * scale, 100 * scale, 100 - turn },
                 new[] { region.X.Micrometers, region.Y.Micrometers, region.W.Micrometers, region.H.Micrometers, region.R.Degrees }, new Near());
+            Assert.Equal(10 - turn, f.ArrayTomoLayerHelper.GetTransformedSectionRegion(section).RotationAngle.Degrees, Precision);
         }
 
         [Fact]

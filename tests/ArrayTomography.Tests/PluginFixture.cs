@@ -163,7 +163,7 @@ namespace ArrayTomography.Tests
             SectionDefinitionStep = new SectionDefinitionStep(Workflow,
                 ViewerInteraction,
                 ArrayTomoLayerCreationService, Microscope, AnnotationManager, Selection,
-                ImageProcessing, Layers, ArrayTomoLayerHelper, HotKeys,
+                ImageProcessing, Layers, ArrayTomoLayerHelper, HotKeys, Dispatcher,
                 Dialogs, Dialogs, ArrayTomoCleanUpService, LoggingService);
 
             OrderSectionsStep = new OrderSectionsStep(ViewerInteraction, Selection,

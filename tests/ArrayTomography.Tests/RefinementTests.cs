@@ -275,6 +275,21 @@ namespace ArrayTomography.Tests
         }
 
         [Fact]
+        public void SaveAdjustment_OfATurnedSectionWithATurnedCutout_KeepsTheCutoutOffsetInTheSection()
+        {
+            var section = AddSection(50, 20, layerRotationDegrees: 90);
+            var offset = new PhysicalOffset(Micrometers(6), Micrometers(4), Angle.FromDegrees(10));
+            var data = Track(factory.CreateFullyRefined(section, AddPreview(section), CutoutResolution, Um, offset, Micrometers(16), Micrometers(12)));
+            data.Initialize(false);
+
+            data.AdjustPlacement();
+            data.SaveAdjustment();
+
+            Assert.Equal(6, data.OriginalCutoutOffset.OffsetX.Micrometers, 6);
+            Assert.Equal(4, data.OriginalCutoutOffset.OffsetY.Micrometers, 6);
+        }
+
+        [Fact]
         public async Task MarkForDeletion_NeedsAnAdjustment_AndRestoreReturnsToTheLatestResult()
         {
             var (data, section) = await AlignedSecondSection(seed: 99, placedX: 100, placedY: 0);

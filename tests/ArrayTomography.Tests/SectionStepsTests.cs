@@ -20,7 +20,7 @@ namespace ArrayTomography.Tests
     public class SectionStepsTests
     {
         [Fact]
-        public void ManuallyPlaceSection_CreatesASectionOfTheTemplateSizeAtTheStagePoint()
+        public async Task ManuallyPlaceSection_CreatesASectionOfTheTemplateSizeAtTheStagePoint()
         {
             var f = new PluginFixture();
             var template = CreateSections(f, 1)[0];
@@ -39,6 +39,15 @@ namespace ArrayTomography.Tests
             Assert.Contains(placed, workflow.FoundSections);
             Assert.True(f.SectionDefinitionStep.IsCompleted);
             Assert.False(f.ViewerInteraction.HasPendingRequest);
+
+            // a placement cancelled in the viewer gives the viewer back its default control and layer selection
+            var resets = f.ViewerInteraction.ResetToDefaultControlCount;
+            var placing = f.SectionDefinitionStep.ManuallyPlaceSection();
+            Assert.False(f.Viewer.LayerSelectionEnabled);
+            f.ViewerInteraction.CancelPendingRequests();
+            await placing;
+            Assert.True(f.Viewer.LayerSelectionEnabled);
+            Assert.Equal(resets + 1, f.ViewerInteraction.ResetToDefaultControlCount);
         }
 
         [Fact]

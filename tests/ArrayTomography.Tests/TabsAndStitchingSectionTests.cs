@@ -34,6 +34,7 @@ namespace ArrayTomography.Tests
         public void SectionTab_ShowsTheSelectedSectionAndTurnsIt()
         {
             var vm = NewSectionControlViewModel();
+            var hopper = vm.SectionHopperViewModel;
             var sections = CreateSections(f, 3);
 
             f.Selection.SelectLayer(sections[1]);
@@ -50,6 +51,14 @@ namespace ArrayTomography.Tests
 
             f.Selection.SelectLayer(f.ArrayTomoLayerHelper.CurrentSectionGroup);
             Assert.False(vm.IsArrayTomoSection);
+            Assert.Same(hopper, vm.SectionHopperViewModel);
+
+            // with another annotation selected, the section's own turns stay on the section
+            var note = f.Layers.CreateAnnotationLayer("Note", null, new Position(5e-3, 0.0), Angle.Empty,
+                Length.FromMicrometers(10), Length.FromMicrometers(10), null, false, false, false, false);
+            f.Selection.SelectLayer(note);
+            sections[1].Rotation = Angle.FromDegrees(60);
+            Assert.Equal(0.0, note.Rotation.Degrees, 6);
         }
 
         [Theory]
@@ -102,6 +111,12 @@ namespace ArrayTomography.Tests
 
             hopper.BringSectionToViewCommand.Execute(null);
             Assert.Same(sections[1], f.Viewer.LastCenteredLayer);
+
+            // moved to with animation, the view turns to the section too
+            sections[2].Rotation = Angle.FromDegrees(30);
+            f.ArrayTomoLayerHelper.MoveViewToSection(sections[1], sections[2], true);
+            Assert.Equal(30.0, f.Viewer.ViewerRotation.Degrees, 6);
+            Assert.Equal(2000.0, f.Viewer.ActualFieldOfView.X.Meters * 1e6, 3);
         }
 
         [Fact]

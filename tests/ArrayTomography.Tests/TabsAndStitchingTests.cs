@@ -143,6 +143,25 @@ namespace ArrayTomography.Tests
             slider.Dispose();
         }
 
+        [Fact]
+        public void SectionRangeSlider_SelectingAnArrayBelowTheSelectedOne_ShowsItsRange()
+        {
+            var slider = f.CreateTileSetArrayControlViewModel().TileSetArraySliderVM;
+            var upper = NewTileSetArray(f, 4);
+            f.TileSetArrayCreationService.CreateTileSetArray();
+            var lower = (ILayerGroup)f.Selection.CurrentLayer;
+            f.LayerDeletionHelper.TryDeleteLayer(upper.Layers[0]);
+            f.LayerDeletionHelper.TryDeleteLayer(upper.Layers[0]);
+            f.LayerDeletionHelper.TryDeleteLayer(lower.Layers[3]);
+            f.LayerDeletionHelper.TryDeleteLayer(lower.Layers[2]);
+
+            f.Selection.SelectLayer(upper);
+            Assert.Equal(new[] { 2, 3 }, new[] { slider.FirstSection, slider.LastSection });
+            f.Selection.SelectLayer(lower);
+            Assert.Equal(new[] { 0, 1 }, new[] { slider.FirstSection, slider.LastSection });
+            slider.Dispose();
+        }
+
         [Theory]
         [InlineData(MessageDialog.Result.Yes, 3, 2)]
         [InlineData(MessageDialog.Result.No, 4, 3)]

@@ -7,6 +7,7 @@ using Maps.Plugins.Interfaces;
 using Maps.Plugins.Interfaces.Services;
 using Maps.Plugins.Interfaces.Workflow;
 using Rendario.Applications.Perseus.Base.Types;
+using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager;
 using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Workflow;
 using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.WorkflowSteps;
 using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels.Workflow;
@@ -90,6 +91,23 @@ namespace ArrayTomography.Tests
         }
 
         [Fact]
+        public void MoveNextWhenOnlySkippedStepsFollow_EndsTheWorkflow()
+        {
+            var f = new PluginFixture();
+            CreateSections(f, 2);
+            var workflow = CreateSelectableWorkflow(f);
+            workflow.Steps = new List<IWorkflowStep> { f.SectionPreviewStep, new SkippedStep(f, workflow) };
+            var finished = 0;
+            workflow.WorkflowFinished += (s, e) => finished++;
+            f.WorkflowService.StartWorkflow(workflow);
+
+            workflow.MoveNext();
+
+            Assert.Equal(1, finished);
+            Assert.IsNotType<SkippedStep>(workflow.CurrentStep);
+        }
+
+        [Fact]
         public async Task ResetAllATData_DeletesTheSampleGroup()
         {
             var f = new PluginFixture();
@@ -125,6 +143,17 @@ namespace ArrayTomography.Tests
                     Length.FromMicrometers(500), Length.FromMicrometers(300), Angle.FromDegrees(0), Angle.FromDegrees(0),
                     f.AnnotationManager))
                 .ToList();
+        }
+
+        /// <summary>A step the workflow passes over.</summary>
+        private sealed class SkippedStep : ArrayTomoWorkflowStep
+        {
+            public SkippedStep(PluginFixture f, IArrayTomoWorkflow workflow)
+                : base("Skipped", workflow, f.ArrayTomoLayerHelper, f.Dialogs, f.Dialogs, f.ArrayTomoCleanUpService, f.LoggingService)
+            {
+            }
+
+            public override bool SkipStep => true;
         }
 
         internal static void Invoke(object target, string method)

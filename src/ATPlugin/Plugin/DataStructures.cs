@@ -289,7 +289,12 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager
             var lp = iAcquisitionParameters as SectionParameters;
             if (lp != null)
             {
-                this.Layers = lp.Layers;
+                var layers = lp.Layers.ToList();
+                this.Layers.Clear();
+                foreach (var layerData in layers)
+                {
+                    this.Layers.Add(layerData);
+                }
                 this.SectionIndex = lp.SectionIndex;
             }
 

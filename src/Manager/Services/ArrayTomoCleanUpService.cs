@@ -57,9 +57,9 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
             cleanUpSectionOrderTimer.AutoReset = false;
             cleanUpSectionOrderTimer.Elapsed += (sender, args) => CorrectSectionOrder_Execute();
             fullArrayTomoCleanupTimer.AutoReset = false;
-            fullArrayTomoCleanupTimer.Elapsed += (sender, args) => CleanupArrayTomo_Execute();
+            fullArrayTomoCleanupTimer.Elapsed += (sender, args) => dispatcherService.Invoke(CleanupArrayTomo_Execute);
             layerNameTrimTimer.AutoReset = false;
-            layerNameTrimTimer.Elapsed += (o, e) => TrimLayerNames_Execute();
+            layerNameTrimTimer.Elapsed += (o, e) => dispatcherService.Invoke(TrimLayerNames_Execute);
         }
         
         public void RegisterSectionCleanup(IAnnotationLayer section)

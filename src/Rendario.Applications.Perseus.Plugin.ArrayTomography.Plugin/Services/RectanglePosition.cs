@@ -80,7 +80,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
             var dy = otherPosition.Y.Meters - Y.Meters;
             Point deltaP = new Point(dx, dy);
             Matrix m = Matrix.Identity;
-            m.Rotate(-otherPosition.R.Degrees);
+            m.Rotate(-R.Degrees);
             Point transformedDeltaP = m.Transform(deltaP);
             return new PhysicalOffset(Length.FromMeters(transformedDeltaP.X), Length.FromMeters(transformedDeltaP.Y), otherPosition.R - R);
         }

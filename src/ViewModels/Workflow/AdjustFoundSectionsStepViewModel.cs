@@ -7,6 +7,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
     public class AdjustFoundSectionsStepViewModel : BaseWorkflowStepViewModel
     {
         private AdjustFoundSectionsStep step;
+        private SectionHopperViewModel sectionHopperViewModel;
 
         public ICommand AddSectionCommand { get; set; }
 
@@ -15,7 +16,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
             get { return step.FoundSectionCount; }
         }
 
-        public SectionHopperViewModel SectionHopperViewModel { get { return new SectionHopperViewModel(); } }
+        public SectionHopperViewModel SectionHopperViewModel { get { return sectionHopperViewModel ??= new SectionHopperViewModel(); } }
 
         public AdjustFoundSectionsStepViewModel(AdjustFoundSectionsStep step)
         {

@@ -117,8 +117,12 @@ namespace Maps.Plugins.Services
             fieldOfView.Y = new LengthValue(newCenter.Y);
         }
 
+        /// <summary>Whether the user may select layers in the viewer (SetLayerSelectionState).</summary>
+        public bool LayerSelectionEnabled { get; private set; } = true;
+
         public void SetLayerSelectionState(bool enabled)
         {
+            LayerSelectionEnabled = enabled;
         }
 
         public Bitmap GetImageFromFov(FovRectangle fieldOfView, Length pixelSize)

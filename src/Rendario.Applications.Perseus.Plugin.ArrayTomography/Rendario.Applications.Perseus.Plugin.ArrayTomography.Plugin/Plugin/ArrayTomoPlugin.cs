@@ -358,7 +358,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Plugin
             var sectionDefinitionStep = new SectionDefinitionStep(workflowManager,
                 viewerInteractionService,
                 arrayTomoLayerCreationService, activeMicroscopeManager, annotationManager, selectionService,
-                imageProcessingService, layersManagerService, arrayTomoLayerHelper, applicationHotKeysService,
+                imageProcessingService, layersManagerService, arrayTomoLayerHelper, applicationHotKeysService, dispatcherService,
                 dialogService, dialogFactoryService, arrayTomoCleanUpService, loggingService);
 
             var orderSectionsStep = new OrderSectionsStep(viewerInteractionService, selectionService,

@@ -66,7 +66,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
                 else
                 {
                     // upper right quadrant
-                    angleInRad = System.Math.Atan((y1 - y2) / (x2 - x1));
+                    angleInRad = -System.Math.Atan((y1 - y2) / (x2 - x1));
                 }
             }
             else
@@ -74,12 +74,12 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
                 if (y1 < y2)
                 {
                     // lower left quadrant
-                    angleInRad = System.Math.Atan((y2 - y1) / (x1 - x2));
+                    angleInRad = System.Math.PI - System.Math.Atan((y2 - y1) / (x1 - x2));
                 }
                 else
                 {
                     // upper left quadrant
-                    angleInRad = System.Math.Atan((y1 - y2) / (x1 - x2));
+                    angleInRad = System.Math.Atan((y1 - y2) / (x1 - x2)) - System.Math.PI;
                 }
             }
 

@@ -47,6 +47,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
         private readonly IImageProcessingService imageProcessingService;
         private readonly ILayersManagerService layersManagerService;
         private readonly IApplicationHotKeysService appHotKeysService;
+        private readonly IDispatcherService dispatcherService;
 
         private bool sectionTemplateSizeKnown
         {
@@ -259,6 +260,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             ILayersManagerService layersManagerService,
             IArrayTomoLayerHelper arrayTomoLayerHelper,
             IApplicationHotKeysService applicationHotkeysService,
+            IDispatcherService dispatcherService,
             IDialogService dialogService,
             IDialogFactoryService dialogFactoryService,
             IArrayTomoCleanUpService arrayTomoCleanUpService,
@@ -273,6 +275,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             this.imageProcessingService = imageProcessingService;
             this.layersManagerService = layersManagerService;
             this.appHotKeysService = applicationHotkeysService;
+            this.dispatcherService = dispatcherService;
 
             base.IsCompleted = false;
 
@@ -292,7 +295,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
 
         private void UpdateSearchLayersDebounceTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            this.UpdateSearchLayers();
+            this.dispatcherService.Invoke(this.UpdateSearchLayers);
         }
 
         /// <summary>
@@ -499,6 +502,9 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                     return;
                 }
 
+                //Setup Token to cancel the Section Finder when Cancel is pressed.
+                stopSectionFinderTokenSource = new CancellationTokenSource();
+
                 await workflow.ResetAllATData();
 
                 IsCompleted = false;
@@ -510,9 +516,6 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                 }
 
                 var searchImagesWithNoResults = new List<string>();
-
-                //Setup Token to cancel the Section Finder when Cancel is pressed.
-                stopSectionFinderTokenSource = new CancellationTokenSource();
 
                 foreach (var searchImage in searchLayers)
                 {
@@ -556,7 +559,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                         var resultCount = results.FoundLocations.Count;
                         double count = 0;
 
-                        Angle stageAngle = microscopeManager.CurrentStagePosition.R.Value;
+                        Angle stageAngle = microscopeManager.CurrentStagePosition.R ?? Angle.FromDegrees(0);
 
                         foreach (var location in results.FoundLocations)
                         {
@@ -766,6 +769,11 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             catch (Exception ep)
             {
                 ReportAndShowError("Error occurred trying to manually place section.", ep);
+            }
+            finally
+            {
+                viewerInteractionService.RequestResetToDefaultControl();
+                arrayTomoLayerHelper.SetLayerSelectionState(true);
             }
         }
 

@@ -149,7 +149,8 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
 				viewerService.CenterOn(newFov, false);
 			}
 			else {
-				viewerService.CenterOn(newFov, false);
+				viewerService.RotateViewer((float)(viewerService.ViewerRotation + deltaSectionRotation).Degrees, true);
+				viewerService.CenterOn(newFov, true);
 			}
 		}
 
@@ -197,15 +198,15 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
 					tangentAngThe = Math.Atan((p1Y - p0Y) / sign_of_tangent);
 				} else {
 					var sign_of_tangent = p1X - p0X;
-					tangentAngThe = Math.Atan((p0Y - p1Y) / sign_of_tangent);
+					tangentAngThe = -Math.Atan((p0Y - p1Y) / sign_of_tangent);
 				}
 			} else {
 				if (p0Y < p1Y) {
 					var sign_of_tangent = p0X - p1X;
-					tangentAngThe = Math.Atan((p1Y - p0Y) / sign_of_tangent);
+					tangentAngThe = Math.PI - Math.Atan((p1Y - p0Y) / sign_of_tangent);
 				} else {
 					var sign_of_tangent = p0X - p1X;
-					tangentAngThe = Math.Atan((p0Y - p1Y) / sign_of_tangent);
+					tangentAngThe = Math.Atan((p0Y - p1Y) / sign_of_tangent) - Math.PI;
 				}
 			}
 			var sectionAlignment = Angle.FromRadians(tangentAngThe);

@@ -503,6 +503,8 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
                 this.suspendUpdates = true;
                 this.LastSection = this.FindIndexOfLastTileset(sectionGroup, tileSetArrayGroup.Guid);
                 this.FirstSection = this.FindIndexOfFirstTileset(sectionGroup, tileSetArrayGroup.Guid);
+                // again: a last section below the former first one is only taken once the first section has moved down
+                this.LastSection = this.FindIndexOfLastTileset(sectionGroup, tileSetArrayGroup.Guid);
                 this.suspendUpdates = false;
             }
             else

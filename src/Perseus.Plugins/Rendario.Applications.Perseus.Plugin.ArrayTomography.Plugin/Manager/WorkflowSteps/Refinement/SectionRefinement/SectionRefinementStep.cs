@@ -823,8 +823,8 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                 else if (!initialPositionFound)
                 {
                     var sectionRefinementDataWithInitialState = sectionRefinementFactory.CreateFullyRefined(
-                        firstSection, 
-                        firstPreview, 
+                        annotationLayerForSection, 
+                        sectionIdToPreviewIdDict[annotationLayerForSection], 
                         cachedOriginalCutoutResolution, 
                         cachedOriginalCutoutPixelSize,
                         cachedOriginalCutoutOffset, 
