@@ -95,7 +95,7 @@ namespace ArrayTomography.Tests
         {
             var f = new PluginFixture();
             CreateSections(f, 2);
-            var workflow = CreateSelectableWorkflow(f);
+            var workflow = f.CreateWorkflow();
             workflow.Steps = new List<IWorkflowStep> { f.SectionPreviewStep, new SkippedStep(f, workflow) };
             var finished = 0;
             workflow.WorkflowFinished += (s, e) => finished++;

@@ -760,8 +760,6 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                     this.DetermineStepState();
                     if (!HotKeyPressing)
                     {
-                        viewerInteractionService.RequestResetToDefaultControl();
-                        arrayTomoLayerHelper.SetLayerSelectionState(true);
                         return;
                     }
                 }
