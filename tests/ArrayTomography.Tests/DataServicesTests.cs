@@ -22,7 +22,7 @@ using Xunit;
 namespace ArrayTomography.Tests
 {
     /// <summary>
-    /// Issue 2: the data and service layer (layer creation, names, data caches, type identification, clean-up, tile set
+    /// The data and service layer (layer creation, names, data caches, type identification, clean-up, tile set
     /// arrays, section previews, refinement positioning) on the stand-in host, built as ArrayTomoPlugin builds it.
     /// </summary>
     public class DataServicesTests

@@ -17,7 +17,7 @@ using Xunit;
 namespace ArrayTomography.Tests
 {
     /// <summary>
-    /// Issue 5, position refinement: the helpers SectionRefinementStep uses, built as ArrayTomoPlugin.CreateArrayTomoWorkflow
+    /// Position refinement: the helpers SectionRefinementStep uses, built as ArrayTomoPlugin.CreateArrayTomoWorkflow
     /// builds them (SectionRefinementFactory and its parts) on the shared fixture. The step, its view model and
     /// RefinementResultImages hold WPF fields and cannot load under Mono: they are checked by compiling.
     /// Sections are 40 x 30 um, images 1 um per pixel; the viewer renders each section's texture (the same for all

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace ArrayTomography.Tests
 {
-    /// <summary>Job 1, the start: the host finds ArrayTomoPlugin by MEF and calls Initialize.</summary>
+    /// <summary>The start: the host finds ArrayTomoPlugin by MEF and calls Initialize.</summary>
     public class StartTests
     {
         [Fact]

@@ -22,7 +22,7 @@ using Xunit;
 
 namespace ArrayTomography.Tests
 {
-    /// <summary>Issue 3: the tile set array tab (also the layer-tree group menu), stitch during acquisition, the
+    /// <summary>The tile set array tab (also the layer-tree group menu), stitch during acquisition, the
     /// StitchAllAdjustmentJobEngine and Stitch All.</summary>
     public class TabsAndStitchingTests : IDisposable
     {

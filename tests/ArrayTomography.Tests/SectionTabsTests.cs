@@ -15,10 +15,10 @@ using static ArrayTomography.Tests.WorkflowTests;
 namespace ArrayTomography.Tests
 {
     /// <summary>
-    /// Issue 3: the section tab, the section group tab, the section hopper and the area-selection menu, with their view
+    /// The section tab, the section group tab, the section hopper and the area-selection menu, with their view
     /// models built as ArrayTomoPlugin.InitializeOnlineComponents builds them.
     /// </summary>
-    public class TabsAndStitchingSectionTests : IDisposable
+    public class SectionTabsTests : IDisposable
     {
         private readonly PluginFixture f = new PluginFixture();
 
