@@ -152,7 +152,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
         private void CorrectSectionOrder_Execute()
         {
             dispatcherService.Invoke(
-                    new Action(() =>
+                    () =>
                     {
                         try
                         {
@@ -230,7 +230,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
                                 ex,
                                 true);
                         }
-                    }));
+                    });
         }
 
         private void CleanupArrayTomo_Execute()

@@ -119,7 +119,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
 
                     tileSetArrayService.RegisterTileSetArrayForSynchronization(tilesetArrayGroup);
 
-                    dispatcherService.Invoke(new Action(() => { selectionService.SelectLayer(tilesetArrayGroup); }));
+                    dispatcherService.Invoke(() => { selectionService.SelectLayer(tilesetArrayGroup); });
                 }
             }
         }

@@ -99,7 +99,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
         {
             if (IsCurrentStep && e.Layer is ILayerGroup && arrayTomoLayerTypeIdentifierService.GetArrayTomoLayerType(e.Layer) == ArrayTomoLayerType.TilesetArrayGroup)
             {
-                dispatcherService.Invoke(new Action(() => TileSetArrayRemoved?.Invoke(this, new TileSetArrayRemovedEventArgs((ILayerGroup)e.Layer))));
+                dispatcherService.Invoke(() => TileSetArrayRemoved?.Invoke(this, new TileSetArrayRemovedEventArgs((ILayerGroup)e.Layer)));
             }
         }
 
@@ -107,7 +107,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
         {
             if (IsCurrentStep && e.Layer is ILayerGroup && arrayTomoLayerTypeIdentifierService.GetArrayTomoLayerType(e.Layer) == ArrayTomoLayerType.TilesetArrayGroup)
             {
-                dispatcherService.Invoke(new Action(() => TileSetArrayAdded?.Invoke(this, new TileSetArrayAddedEventArgs((ILayerGroup)e.Layer))));
+                dispatcherService.Invoke(() => TileSetArrayAdded?.Invoke(this, new TileSetArrayAddedEventArgs((ILayerGroup)e.Layer)));
             }
         }
 

@@ -17,7 +17,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
         private readonly ITileLayerManager tileLayerManager;
         private readonly ITileSetArrayCreationService tileSetArrayCreationService;
         private readonly IArrayTomoLayerTypeIdentifierService arrayTomoLayerTypeIdentifierService;
-        private readonly Timer tileSetArrayExistanceCheckTimer;
+        private readonly Timer tileSetArrayExistenceCheckTimer;
         private bool canCreateTileSets;
 
         public bool CanCreateTileSets
@@ -46,9 +46,9 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             this.tileLayerManager = tileLayerManager;
             this.tileSetArrayCreationService = tileSetArrayCreationService;
             this.arrayTomoLayerTypeIdentifierService = arrayTomoLayerTypeIdentifierService;
-            tileSetArrayExistanceCheckTimer = new Timer(500);
-            tileSetArrayExistanceCheckTimer.AutoReset = false;
-            tileSetArrayExistanceCheckTimer.Elapsed += EnoughTimePassedToCheckForLayerState;
+            tileSetArrayExistenceCheckTimer = new Timer(500);
+            tileSetArrayExistenceCheckTimer.AutoReset = false;
+            tileSetArrayExistenceCheckTimer.Elapsed += EnoughTimePassedToCheckForLayerState;
             layersManagerService.LayerAdded += layerAddedOrRemoved;
             layersManagerService.LayerRemoved += layerAddedOrRemoved;
         }
@@ -107,8 +107,8 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                 var layerGroup = e.Layer as ILayerGroup;
                 if (layerGroup != null && !(layerGroup is ITileLayer))
                 {
-                    tileSetArrayExistanceCheckTimer.Stop();
-                    tileSetArrayExistanceCheckTimer.Start();
+                    tileSetArrayExistenceCheckTimer.Stop();
+                    tileSetArrayExistenceCheckTimer.Start();
                 }
             }
         }
@@ -127,7 +127,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             {
                 if (disposing)
                 {
-                    tileSetArrayExistanceCheckTimer.Dispose();
+                    tileSetArrayExistenceCheckTimer.Dispose();
                 }
                 disposedValue = true;
             }

@@ -172,10 +172,10 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                     AreaSelectionDetails areaSelectionDetails = await viewerInteractionService.RequestRegionFromViewer();
                     ViewerDragData dragData = areaSelectionDetails.DragData;
                     await workflow.ResetAllATData();
-                    Length width = new Length(dragData.X, Length.LengthUnit.Meters);
-                    Length height = new Length(dragData.Y, Length.LengthUnit.Meters);
+                    Length x = new Length(dragData.X, Length.LengthUnit.Meters);
+                    Length y = new Length(dragData.Y, Length.LengthUnit.Meters);
 
-                    Position position = new Position(width, height);
+                    Position position = new Position(x, y);
 
                     if (workflow.ATLayerGroup == null)
                     {
@@ -208,18 +208,17 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                 arrayTomoLayerHelper.SetLayerSelectionState(false);
 
                 IAnnotationLayer sectionMappingLayer = sectionLayerGroup.Layers[0] as IAnnotationLayer;
-                Length width = -sectionMappingLayer.Width / 2;
-                Length width2 = sectionMappingLayer.Width / 2;
-                Length height = sectionMappingLayer.Height / 2;
-                Length height2 = -sectionMappingLayer.Height / 2;
+                Length left = -sectionMappingLayer.Width / 2;
+                Length right = sectionMappingLayer.Width / 2;
+                Length top = sectionMappingLayer.Height / 2;
+                Length bottom = -sectionMappingLayer.Height / 2;
                 List<Position> stagePoints = new List<Position>();
-                stagePoints.Add(new Position(width, height)); //left top
-                stagePoints.Add(new Position(width2, height)); //right top
-                stagePoints.Add(new Position(width2, height2)); //right bottom
-                stagePoints.Add(new Position(width, height2)); //left bottom
-                stagePoints.Add(new Position(width, height)); //left top
-                List<Position> coordList = stagePoints;
-                viewerInteractionService.RequestStagePoint(new StagePointGraphic(coordList, false));
+                stagePoints.Add(new Position(left, top)); //left top
+                stagePoints.Add(new Position(right, top)); //right top
+                stagePoints.Add(new Position(right, bottom)); //right bottom
+                stagePoints.Add(new Position(left, bottom)); //left bottom
+                stagePoints.Add(new Position(left, top)); //left top
+                viewerInteractionService.RequestStagePoint(new StagePointGraphic(stagePoints, false));
             }
             catch (Exception e)
             {
@@ -355,15 +354,15 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                                     double deltaX = Math.Abs(previousLayer.Origin.X.Value.Micrometers - thirdLayer.Origin.X.Value.Micrometers);
                                     double deltaY = Math.Abs(previousLayer.Origin.Y.Value.Micrometers - thirdLayer.Origin.Y.Value.Micrometers);
 
-                                    double speedMultiplier = 3; //if the comparison is >3 times, we probably found an outlier - let's not over shift the next section as that is probably errant
+                                    double outlierFactor = 3; //if the comparison is >3 times, we probably found an outlier - let's not over shift the next section as that is probably errant
                                     bool outlier = false;
                                     if (deltaX > deltaY)
                                     {
-                                        outlier = Math.Abs(dx.Value.Micrometers) > deltaX * speedMultiplier;
+                                        outlier = Math.Abs(dx.Value.Micrometers) > deltaX * outlierFactor;
                                     }
                                     else
                                     {
-                                        outlier = Math.Abs(dy.Value.Micrometers) > deltaY * speedMultiplier;
+                                        outlier = Math.Abs(dy.Value.Micrometers) > deltaY * outlierFactor;
                                     }
 
                                     if (outlier)
@@ -500,8 +499,8 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
 
                 Angle stageRotation = microscopeManager.CanRotateStage ? microscopeManager.CurrentStagePosition.R.Value : Angle.FromDegrees(0);
 
-                IAnnotationLayer latestSection = sectionLayerGroup.Layers[0] as IAnnotationLayer;
-                arrayTomoLayerCreationService.CreateSectionLayer(sectionLayerGroup, args.StagePositon, latestSection.Width, latestSection.Height, args.ViewerRotation, stageRotation, annotationManager);
+                IAnnotationLayer firstSection = sectionLayerGroup.Layers[0] as IAnnotationLayer;
+                arrayTomoLayerCreationService.CreateSectionLayer(sectionLayerGroup, args.StagePositon, firstSection.Width, firstSection.Height, args.ViewerRotation, stageRotation, annotationManager);
 
                 workflow.CheckForFoundSections();
                 workflow.UnLockAllKnownSections();

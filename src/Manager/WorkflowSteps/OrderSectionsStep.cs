@@ -67,7 +67,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
 
         public event EventHandler DefaultModeRequested;
 
-        public event EventHandler<IAnnotationLayer> sectionSelected;
+        public event EventHandler<IAnnotationLayer> SectionSelected;
 
         #region Constructors
 
@@ -96,9 +96,6 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             OrderedList = new List<IAnnotationLayer>();
             UnorderedList = new List<IAnnotationLayer>();
 
-            this.viewerInteractionService = viewerInteractionService;
-            this.layersManagerService = layersManagerService;
-            this.viewerSuspendService = viewerSuspendService;
             this.appHotKeysService = applicationHotKeysService;
 
             workflow.WorkflowClosed += Workflow_WorkflowClosed;
@@ -339,21 +336,21 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
         {
             using (dialogService.ShowWaitingDialog("Updating Section Order. Please wait...", "Updating Section Order"))
             {
-                var orderedList = BuildOrderedSectionListViaDrawnLine(fullListOfPoints).ToList();
+                var sectionsWithPointIndex = BuildOrderedSectionListViaDrawnLine(fullListOfPoints).ToList();
 
-                orderedList.Sort((section1, section2) =>section1.Value.CompareTo(section2.Value));
-                UpdateOrderedListsFromDrawnResults(orderedList);
+                sectionsWithPointIndex.Sort((section1, section2) =>section1.Value.CompareTo(section2.Value));
+                UpdateOrderedListsFromDrawnResults(sectionsWithPointIndex);
             }
         }
 
-        private void UpdateOrderedListsFromDrawnResults(List<KeyValuePair<IAnnotationLayer, int>> orderedList)
+        private void UpdateOrderedListsFromDrawnResults(List<KeyValuePair<IAnnotationLayer, int>> sectionsWithPointIndex)
         {
-            if (orderedList.Count > 0)
+            if (sectionsWithPointIndex.Count > 0)
             {
                 workflow.HasOrderedSections = false;
             }
 
-            foreach (var foundSection in orderedList)
+            foreach (var foundSection in sectionsWithPointIndex)
             {
                 var orderedSection = foundSection.Key;
 
@@ -383,14 +380,14 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
         private Dictionary<IAnnotationLayer, int> BuildOrderedSectionListViaDrawnLine(List<Position> fullListOfPoints)
         {
             var orderedSections = new Dictionary<IAnnotationLayer, int>();
-            var rotationAngle = 0;
+            var firstHitPointIndex = 0;
             double currentStageRotationAngle = microscopeManager.CurrentStagePosition.R!.Value.Degrees;
             var stageRotationMatrix = Matrix.Identity;
             stageRotationMatrix.Rotate(currentStageRotationAngle);
 
             foreach (var section in workflow.FoundSections)
             {
-                rotationAngle = -1;
+                firstHitPointIndex = -1;
                 var sectionRegion = arrayTomoLayerHelper.GetTransformedSectionRegion(section);
                 var sectionCenter = stageRotationMatrix.Transform(new Point(sectionRegion.X.Meters, sectionRegion.Y.Meters));
 
@@ -408,14 +405,14 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                     var transformedPoint = matrix.Transform(rotatedPoint);
                     if (sectionRect.Contains(transformedPoint.X, transformedPoint.Y))
                     {
-                        rotationAngle = i;
+                        firstHitPointIndex = i;
                         break;
                     }
                 }
 
-                if (rotationAngle != -1)
+                if (firstHitPointIndex != -1)
                 {
-                    orderedSections.Add(section, rotationAngle);
+                    orderedSections.Add(section, firstHitPointIndex);
                 }
             }
 
@@ -425,17 +422,17 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
         private List<Position> InflateStagePositionsCollection(List<Position> originalDrawnList)
         {
             var sampleSection = workflow.FoundSections.First();
-            var averageSectionDimension = new Length(Math.Min(sampleSection.Width.Micrometers, sampleSection.Height.Micrometers), Length.LengthUnit.Micrometer);
+            var smallestSectionDimension = new Length(Math.Min(sampleSection.Width.Micrometers, sampleSection.Height.Micrometers), Length.LengthUnit.Micrometer);
 
             var drawnList = new List<Position>();
             var currentPosition = originalDrawnList[0];
-            for (int pair = 1; pair < originalDrawnList.Count; pair++)
+            for (int index = 1; index < originalDrawnList.Count; index++)
             {
                 drawnList.Add(currentPosition);
 
-                var nextPosition = originalDrawnList[pair];
+                var nextPosition = originalDrawnList[index];
                 var distance = FindDistanceBetweenPositions(currentPosition, nextPosition);
-                Length incrementalDistance = averageSectionDimension / 4;
+                Length incrementalDistance = smallestSectionDimension / 4;
                 if (distance > incrementalDistance)
                 {
                     int incrCount = (int)(distance.Micrometers / incrementalDistance.Micrometers);
@@ -589,7 +586,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
 
             if (arrayTomoLayerTypeIdentifierService.IsLayerFromArrayTomo(currentLayer))
             {
-                sectionSelected?.Invoke(this, currentLayer);
+                SectionSelected?.Invoke(this, currentLayer);
             }
         }
 

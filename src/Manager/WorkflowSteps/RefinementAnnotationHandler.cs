@@ -76,7 +76,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
         
         public void ShowFullSectionResult()
         {
-            UpdateColorBaseOnState();
+            UpdateColorBasedOnState();
             ToggleAnnotationVisibility(refinementResultFull, true);
         }
 
@@ -87,7 +87,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
 
         public void ShowCutoutResult()
         {
-            UpdateColorBaseOnState();
+            UpdateColorBasedOnState();
             ToggleAnnotationVisibility(refinementResultCutout, true);
         }
 
@@ -117,7 +117,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
         public void UpdateState(RefinementState newState)
         {
             latestState = newState;
-            UpdateColorBaseOnState();
+            UpdateColorBasedOnState();
         }
 
         public void Destroy()
@@ -148,7 +148,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             section.Rotation = refinementResultFull.Rotation - rotation;
         }
         
-        private void UpdateColorBaseOnState()
+        private void UpdateColorBasedOnState()
         {
             switch (latestState)
             {

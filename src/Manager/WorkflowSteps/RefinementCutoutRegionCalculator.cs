@@ -29,16 +29,14 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             var translatedCutoutX = Length.FromMeters(rotatedCutoutStart.X);
             var translatedCutoutY = Length.FromMeters(rotatedCutoutStart.Y);
 
-            var cutoutRectanglePosition = new RectanglePosition(wholeSectionPosition.X + translatedCutoutX, wholeSectionPosition.Y + translatedCutoutY, cutoutWidth, cutoutHeight, wholeSectionPosition.R + cutoutOffset.OffsetR);
-            return cutoutRectanglePosition;
+            return new RectanglePosition(wholeSectionPosition.X + translatedCutoutX, wholeSectionPosition.Y + translatedCutoutY, cutoutWidth, cutoutHeight, wholeSectionPosition.R + cutoutOffset.OffsetR);
         }
 
         private System.Windows.Point AddRotationToPoint(System.Windows.Point pointToRotate, Angle rotation)
         {
             var rotationMatrix = System.Windows.Media.Matrix.Identity;
             rotationMatrix.Rotate(rotation.Degrees);
-            var translatedPoint = rotationMatrix.Transform(pointToRotate);
-            return translatedPoint;
+            return rotationMatrix.Transform(pointToRotate);
         }
     }
 }

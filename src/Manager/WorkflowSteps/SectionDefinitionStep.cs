@@ -416,18 +416,18 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             {
                 definingSectionTemplate = true;
 
-                var confirmationResult = Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog.Result.Ok;
+                var confirmationResult = MessageDialog.Result.Ok;
                 if (workflow.ATLayerGroup != null && arrayTomoLayerHelper.CurrentSectionGroup.Layers.Count > 0)
                 {
                     confirmationResult = dialogService.ShowMessage("Section Reset Warning",
                         "Re-creating the pattern image will result in clearing all the sections previously found.\n\n" +
                         "Are you sure you wish to proceed?",
-                        Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog.ButtonPreset.OkCancel,
-                        Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog.DialogIcon.Warning
+                        MessageDialog.ButtonPreset.OkCancel,
+                        MessageDialog.DialogIcon.Warning
                     );
                 }
 
-                if (confirmationResult == Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog.Result.Ok)
+                if (confirmationResult == MessageDialog.Result.Ok)
                 {
                     await workflow.ResetAllATData();
 
@@ -447,7 +447,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                     arrayTomoLayerCreationService.CreateNewSampleArrayGroup();
                     var sectionGroup = arrayTomoLayerHelper.CurrentSectionGroup;
                     SectionTemplateImage = new ATPatternImage(bitMap, sectionScaleFactor);
-                    Angle r = microscopeManager.CurrentStagePosition.R != null ? microscopeManager.CurrentStagePosition.R.Value : Rendario.Applications.Perseus.Base.Types.Angle.FromDegrees(0);
+                    Angle r = microscopeManager.CurrentStagePosition.R != null ? microscopeManager.CurrentStagePosition.R.Value : Angle.FromDegrees(0);
 
                     // Create a new Section layer in the tree view and the viewer.
                     var layer = arrayTomoLayerCreationService.CreateSectionLayer(sectionGroup,
@@ -490,15 +490,15 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                 if (workflow.SelectedSearchImages.Count == 0)
                 {
                     dialogService.ShowMessage("No search images", "No image layers selected to perform the search on. Please select at least one.",
-                        Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog.ButtonPreset.Ok,
-                        Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog.DialogIcon.Info);
+                        MessageDialog.ButtonPreset.Ok,
+                        MessageDialog.DialogIcon.Info);
                     return;
                 }
 
                 if (SectionTemplateImage == null)
                 {
                     dialogService.ShowMessage("No pattern image", "No pattern image created. Please create a pattern image to search with.",
-                        Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog.ButtonPreset.Ok, Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog.DialogIcon.Info);
+                        MessageDialog.ButtonPreset.Ok, MessageDialog.DialogIcon.Info);
                     return;
                 }
 
@@ -565,7 +565,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                         {
                             Point pointRotatedByItsOwnStageR = RotatePoint(location.StagePosition.X.Value.Meters, location.StagePosition.Y.Value.Meters, location.StagePosition.R.Value.Degrees);
 
-                            if (checkSectionDistanceFromExistingSections(pointRotatedByItsOwnStageR))
+                            if (CheckSectionDistanceFromExistingSections(pointRotatedByItsOwnStageR))
                             {
                                 //remove rotation implicitly applied in viewer by rotating back to 0, inverse of above rotate call
                                 Point stageCoordsNoStageRotation = RotatePoint(pointRotatedByItsOwnStageR.X, pointRotatedByItsOwnStageR.Y, -stageAngle.Degrees);
@@ -599,8 +599,8 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                     message += "\nYou can rerun the finder or modify the pattern image and rerun across all search images again.";
 
                     dialogService.ShowMessage("Empty Image Matching Result", message
-                    , Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog.ButtonPreset.Ok,
-                    Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog.DialogIcon.Info);
+                    , MessageDialog.ButtonPreset.Ok,
+                    MessageDialog.DialogIcon.Info);
                 }
             }
             catch (Exception ep)
@@ -617,10 +617,10 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             }
         }
 
-        private bool checkSectionDistanceFromExistingSections(Point sectionStageXYNoStageR)
+        private bool CheckSectionDistanceFromExistingSections(Point sectionStageXYNoStageR)
         {
             // Create a point pair from the point's x and y
-            Rendario.Types.PointLength endingSectionAreaSelectionPoint = new Rendario.Types.PointLength
+            Rendario.Types.PointLength newSectionPoint = new Rendario.Types.PointLength
                 (new Rendario.Types.Length(sectionStageXYNoStageR.X),
                 new Rendario.Types.Length(sectionStageXYNoStageR.Y));
 
@@ -631,18 +631,18 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                 Point newLocation = RotatePoint(layer.StagePosition.X.Value.Meters, layer.StagePosition.Y.Value.Meters, layer.StagePosition.R.Value.Degrees);
 
                 // Define a point pair from the existing section's rotated coordinates
-                Rendario.Types.PointLength startingSectionAreaSelectionPoint = new Rendario.Types.PointLength
+                Rendario.Types.PointLength existingSectionPoint = new Rendario.Types.PointLength
                     (new Rendario.Types.Length(newLocation.X),
                     new Rendario.Types.Length(newLocation.Y));   
 
                 // Subtract the two points.  This is your distance vector
-                Rendario.Types.PointLength newPointPair = endingSectionAreaSelectionPoint - startingSectionAreaSelectionPoint;
+                Rendario.Types.PointLength distanceVector = newSectionPoint - existingSectionPoint;
 
                 // calculate the distance vector magnitude
-                double distanceToEndMicrons = Math.Sqrt(Math.Pow(newPointPair.X.RawValue, 2) + Math.Pow(newPointPair.Y.RawValue, 2));
+                double distanceInMeters = Math.Sqrt(Math.Pow(distanceVector.X.RawValue, 2) + Math.Pow(distanceVector.Y.RawValue, 2));
 
                 //detecting distance between centers, a section this close to an existing one is not added.
-                if (distanceToEndMicrons < Math.Min(layer.Height.Meters, layer.Width.Meters))
+                if (distanceInMeters < Math.Min(layer.Height.Meters, layer.Width.Meters))
                 {
                     return false;
                 }
@@ -780,18 +780,18 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
         /// </summary>
         public async Task WipeAllData()
         {
-            var confirmationResult = Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog.Result.Ok;
+            var confirmationResult = MessageDialog.Result.Ok;
             if (workflow.ATLayerGroup != null && arrayTomoLayerHelper.CurrentSectionGroup.Layers.Count > 0)
             {
                 confirmationResult = dialogService.ShowMessage("Clear Existing Data",
                     "Deleting all sections will result in clearing all tile set array data acquired within sections.\n\n" +
                     "Are you sure you wish to proceed?",
-                    Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog.ButtonPreset.OkCancel,
-                    Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog.DialogIcon.Warning
+                    MessageDialog.ButtonPreset.OkCancel,
+                    MessageDialog.DialogIcon.Warning
                 );
             }
 
-            if (confirmationResult == Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.MessageDialog.Result.Ok)
+            if (confirmationResult == MessageDialog.Result.Ok)
             {
                 await workflow.ResetAllATData();
             }
@@ -827,15 +827,15 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             try
             {
                 var sectionLayerGroup = arrayTomoLayerHelper.CurrentSectionGroup;
-                Angle r = microscopeManager.CanRotateStage ? microscopeManager.CurrentStagePosition.R.Value : Rendario.Applications.Perseus.Base.Types.Angle.FromDegrees(0);
+                Angle r = microscopeManager.CanRotateStage ? microscopeManager.CurrentStagePosition.R.Value : Angle.FromDegrees(0);
                 var layer = arrayTomoLayerCreationService.CreateSectionLayer(sectionLayerGroup, args.StagePositon, sectionTemplateWidth, sectionTemplateHeight,
                     args.ViewerRotation, r, annotationManager);
                 workflow.CheckForFoundSections();
 
                 if (SnapViewOnCreation && sectionLayerGroup.Layers.IndexOf(layer) > 0)
                 {
-                    var firstLayer = sectionLayerGroup.Layers[sectionLayerGroup.Layers.IndexOf(layer) - 1] as IAnnotationLayer;
-                    arrayTomoLayerHelper.MoveViewToProjectedSection(firstLayer, layer);
+                    var previousLayer = sectionLayerGroup.Layers[sectionLayerGroup.Layers.IndexOf(layer) - 1] as IAnnotationLayer;
+                    arrayTomoLayerHelper.MoveViewToProjectedSection(previousLayer, layer);
                 }
             }
             catch (Exception ep)

@@ -33,7 +33,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
         public override void DetermineStepState()
         {
             base.DetermineStepState();
-            DetemineDefaultStateBasedOnWorkflow();
+            DetermineDefaultStateBasedOnWorkflow();
         }
 
         public void ChangeOption(object option)
@@ -65,7 +65,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             }
         }
 
-        private void DetemineDefaultStateBasedOnWorkflow()
+        private void DetermineDefaultStateBasedOnWorkflow()
         {
             switch (this.workflow.SectionDetectionMode)
             {

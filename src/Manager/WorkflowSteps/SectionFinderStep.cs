@@ -331,9 +331,9 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
 
         public bool IsLayerSelected(ILayer layer)
         {
-            var isSelceted = this.workflow.SelectedSearchImages.FirstOrDefault(item => item.Layer == layer);
+            var selectedSearchImage = this.workflow.SelectedSearchImages.FirstOrDefault(item => item.Layer == layer);
 
-            return isSelceted != null;
+            return selectedSearchImage != null;
         }
 
         public void CancelSectionFinder()
@@ -368,10 +368,10 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             var layers = layersManagerService.GetRootLayerGroups();
             foreach (var layer in layers.Reverse())
             {
-                SearchImage buildLayer = BuildSearchImage(layer);
-                if (buildLayer != null)
+                SearchImage searchImage = BuildSearchImage(layer);
+                if (searchImage != null)
                 {
-                    this.AvailableImages.Add(buildLayer);
+                    this.AvailableImages.Add(searchImage);
                 }
             }
             

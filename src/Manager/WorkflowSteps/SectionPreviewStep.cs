@@ -280,8 +280,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                 // Create new section preview group or check if already existing
                 if (workflow.ATSectionPreviewGroup == null || layersManagerService.FindLayer(workflow.ATSectionPreviewGroup.Guid) == null)
                 {
-                    var sectionPreviewLayerGroup = arrayTomoLayerCreationService.CreateSectionPreviewLayerGroup();
-                    workflow.ATSectionPreviewGroup = sectionPreviewLayerGroup;
+                    workflow.ATSectionPreviewGroup = arrayTomoLayerCreationService.CreateSectionPreviewLayerGroup();
                 }
 
                 ITileLayer sectionPreviewTileLayer = null;
@@ -475,7 +474,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
 
         private void CreatePreviewsForRemainingSections(Dictionary<IAnnotationLayer, Guid> previewImageLut, ISectionPreviewOffsetWithoutStageR templateSectionOffset)
         {
-            var newPreviewsCount = 0;
+            var processedSectionsCount = 0;
             using (var waitingDialogViewModel = dialogService.ShowWaitingDialog("Creating Preview Layers. Please wait...", "Creating Preview Layers"))
             {
                 foreach (var section in workflow.FoundSections)
@@ -503,8 +502,8 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                             previewImageLut.Add(section, newPreviewImage.Guid);
                         }
                     }
-                    newPreviewsCount++;
-                    waitingDialogViewModel.Content.UpdateProgress(100.0 * newPreviewsCount / workflow.FoundSections.Count);
+                    processedSectionsCount++;
+                    waitingDialogViewModel.Content.UpdateProgress(100.0 * processedSectionsCount / workflow.FoundSections.Count);
                 }
 
                 arrayTomoWorkflowStateService.SaveSectionPreviewLinking(workflow.ATLayerGroup, previewImageLut);
@@ -530,9 +529,9 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             var numberPreviewsTotal = workflow.FoundSections.Count;
 
             var lookupDictionary = workflow.GetSectionPreviewLUT();
-            foreach (var guid in lookupDictionary)
+            foreach (var lookupEntry in lookupDictionary)
             {
-                if (layersManagerService.FindLayer(guid.Value) is ITileLayer tempTileLayer
+                if (layersManagerService.FindLayer(lookupEntry.Value) is ITileLayer tempTileLayer
                     && tempTileLayer.AllTilesAreAcquired)
                 {
                     numberPreviewsCompleted++;

@@ -87,7 +87,6 @@ namespace Rendario.Applications.Perseus.Plugin
                 RefinementAnnotationHandler.CutoutMoved += RefinementAnnotationHandler_CutoutMoved;
                 RefinementAnnotationHandler.SelectedByUser += (o, e) => Selected?.Invoke(this, EventArgs.Empty);
                 OriginalSectionPlacement = refinementAnnotationHandler.GetOriginalSectionPlacement();
-                this.RefinementAnnotationHandler = refinementAnnotationHandler;
                 this.refinementImageMatcher = refinementImageMatcher;
                 this.refinementCutoutRegionCalculatorFactory = refinementCutoutRegionCalculatorFactory;
                 initialized = false;
@@ -148,9 +147,9 @@ namespace Rendario.Applications.Perseus.Plugin
                         return;
                     }
 
-                    PhysicalOffset offsetAlginingWithCutout = refinedCutoutMatch.CalculatedOffset;
+                    PhysicalOffset offsetAligningWithCutout = refinedCutoutMatch.CalculatedOffset;
                     FinalSectionPlacement = OriginalSectionPlacement.ApplyOffset(roughOffset);
-                    FinalSectionPlacement = FinalSectionPlacement.ApplyOffset(offsetAlginingWithCutout);
+                    FinalSectionPlacement = FinalSectionPlacement.ApplyOffset(offsetAligningWithCutout);
                     FinalCutoutPlacement = cutoutCalculator.GetCutoutPosition(FinalSectionPlacement);
                     ChangeState(RefinementState.Refined);
                 }

@@ -37,7 +37,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
         private readonly IMicroscopeManager microscopeManager;
         private readonly IArrayTomoLayerTypeIdentifierService arrayTomoLayerTypeIdentifierService;
 
-        private bool inProcessOfDefiningSectionTemplate;
+        private bool inProcessOfDefiningRefinementTemplate;
         private CancellationTokenSource refinementCancellationSource;
 
         private Length cachedOriginalCutoutWidth;
@@ -131,7 +131,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
 
         public override bool RequestLeaveStep(WorkflowStepDirection direction)
         {
-            if (direction != WorkflowStepDirection.Previous && inProcessOfDefiningSectionTemplate)
+            if (direction != WorkflowStepDirection.Previous && inProcessOfDefiningRefinementTemplate)
             {
                 return false;
             }
@@ -174,11 +174,11 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
 
             previewLUT.Clear();
 
-            var annotationToTileLayerDict = workflow.GetSectionPreviewLUT();
+            var sectionToPreviewGuidDict = workflow.GetSectionPreviewLUT();
 
-            foreach (var annotationLayer in annotationToTileLayerDict.Keys)
+            foreach (var annotationLayer in sectionToPreviewGuidDict.Keys)
             {
-                if (layersManagerService.FindLayer(annotationToTileLayerDict[annotationLayer]) is ITileLayer tileLayer)
+                if (layersManagerService.FindLayer(sectionToPreviewGuidDict[annotationLayer]) is ITileLayer tileLayer)
                 {
                     previewLUT.Add(annotationLayer, tileLayer);
                 }
@@ -207,7 +207,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
 
         public async Task GrabPatternImage()
         {
-            inProcessOfDefiningSectionTemplate = true;
+            inProcessOfDefiningRefinementTemplate = true;
 
             try
             {
@@ -237,14 +237,14 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                 ResetRefinement(true);
 
                 var firstSection = workflow.FoundSections.First();
-                var layerUIDToPreviewLayerGuidDict = workflow.GetSectionPreviewLUT();
+                var sectionToPreviewGuidDict = workflow.GetSectionPreviewLUT();
 
-                if (!layerUIDToPreviewLayerGuidDict.ContainsKey(firstSection))
+                if (!sectionToPreviewGuidDict.ContainsKey(firstSection))
                 {
                     throw new KeyNotFoundException("Could not find preview image associated with first section.");
                 }
 
-                var layerGuid = layerUIDToPreviewLayerGuidDict[firstSection];
+                var layerGuid = sectionToPreviewGuidDict[firstSection];
                 var layer = layersManagerService.FindLayer(layerGuid) as ITileLayer;
 
                 if (layer == null)
@@ -325,7 +325,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             }
             finally
             {
-                inProcessOfDefiningSectionTemplate = false;
+                inProcessOfDefiningRefinementTemplate = false;
             }
         }
 
@@ -343,7 +343,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                 HideAllOtherLayers();
                 previewLUT.Values.ToList().ForEach(x => x.Visible = false);
 
-                ISectionRefinementData intialSectionData = null;
+                ISectionRefinementData initialSectionData = null;
                 //We should have the first section already refined with guaranteed alignment to the grafted bitmap source.
                 var orderedSectionRefinementData = new Queue<ISectionRefinementData>();
 
@@ -359,7 +359,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                         continue;
                     }
 
-                    if (intialSectionData != null)
+                    if (initialSectionData != null)
                     {
                         orderedSectionRefinementData.Enqueue(sectionRefinementData);
                         continue;
@@ -378,12 +378,12 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                             return;
                         }
 
-                        intialSectionData = previouslyRefinedSection;
+                        initialSectionData = previouslyRefinedSection;
                         orderedSectionRefinementData.Enqueue(sectionRefinementData);
                     }
                 }
 
-                await RefineStartingAt(intialSectionData, orderedSectionRefinementData);
+                await RefineStartingAt(initialSectionData, orderedSectionRefinementData);
             }
             finally
             {
@@ -455,12 +455,12 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             AdjustSectionPlacement(sectionToAdjust);
         }
 
-        public void SaveAdjustement()
+        public void SaveAdjustment()
         {
             SectionBeingAdjusted.SaveAdjustment();
             SectionBeingAdjusted = null;
 
-            UpdateCurrentlyShowRefinementResultImage();
+            UpdateCurrentlyShownRefinementResultImage();
         }
 
         public async Task SaveAdjustmentAndContinue()
@@ -468,7 +468,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             var indexOfSectionBeingAdjusted = refinedSectionResults.IndexOf(sectionBeingAdjusted);
             if (indexOfSectionBeingAdjusted == refinedSectionResults.Count - 1)
             {
-                SaveAdjustement();
+                SaveAdjustment();
                 return;
             }
 
@@ -483,7 +483,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                 refinedSectionResults[i].Destroy();
             }
 
-            SaveAdjustement();
+            SaveAdjustment();
 
             await RunRefinement();
         }
@@ -541,7 +541,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
         {
             if (sectionIdsToBeDeleted.Count > 0)
             {
-                var guidStringsToBeDeleted = refinedSectionResults.Where(x => sectionIdsToBeDeleted.Contains(x.SectionLayerId)).Select(y => y.Name).ToList();
+                var sectionNamesToBeDeleted = refinedSectionResults.Where(x => sectionIdsToBeDeleted.Contains(x.SectionLayerId)).Select(y => y.Name).ToList();
 
                 if (refinedSectionResults.Count == sectionIdsToBeDeleted.Count)
                 {
@@ -550,14 +550,14 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                 }
 
                 var message = "";
-                if (guidStringsToBeDeleted.Count < 10)
+                if (sectionNamesToBeDeleted.Count < 10)
                 {
                     message += "The following sections have been marked for deletion. These sections will be deleted: \n\n";
-                    guidStringsToBeDeleted.ForEach(x => message += $"{x}\n");
+                    sectionNamesToBeDeleted.ForEach(x => message += $"{x}\n");
                 }
                 else
                 {
-                    message += $"{guidStringsToBeDeleted.Count} sections will be deleted.";
+                    message += $"{sectionNamesToBeDeleted.Count} sections will be deleted.";
                 }
 
                 message += "\n This action is not reversible. Do you wish to continue?";
@@ -569,7 +569,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                     return;
                 }
 
-                var sectionIdToPreviewIdDict = workflow.GetSectionPreviewLUT();
+                var sectionToPreviewGuidDict = workflow.GetSectionPreviewLUT();
 
                 foreach (var layerGuidToDelete in sectionIdsToBeDeleted)
                 {
@@ -581,14 +581,14 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                     }
 
                     var correspondingAnnotationLayer =
-                        sectionIdToPreviewIdDict.Keys.First(x => x.Guid == layerGuidToDelete);
+                        sectionToPreviewGuidDict.Keys.First(x => x.Guid == layerGuidToDelete);
 
                     if (correspondingAnnotationLayer == null)
                     {
                         throw new InvalidOperationException("Could not find preview layer to delete associated with section. This should not be possible");
                     }
 
-                    var previewTileLayer = layersManagerService.FindLayer(sectionIdToPreviewIdDict[correspondingAnnotationLayer]);
+                    var previewTileLayer = layersManagerService.FindLayer(sectionToPreviewGuidDict[correspondingAnnotationLayer]);
 
                     if (previewTileLayer != null)
                     {
@@ -616,13 +616,13 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
 
         public bool SomeSectionsUnrefined => refinedSectionResults.Any(x => x.State != RefinementState.Refined && x.State != RefinementState.MarkedForDeletion);
 
-        private BitmapSource refinementTemplateImageChanged;
+        private BitmapSource refinementTemplateImage;
         public BitmapSource RefinementTemplateImage
         {
-            get => refinementTemplateImageChanged;
+            get => refinementTemplateImage;
             set
             {
-                refinementTemplateImageChanged = value;
+                refinementTemplateImage = value;
                 TriggerChange(RefinementTemplateImageChanged);
             }
         }
@@ -703,7 +703,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             set
             {
                 currentRefinementResultImageIndex = value;
-                UpdateCurrentlyShowRefinementResultImage();
+                UpdateCurrentlyShownRefinementResultImage();
             }
         }
 
@@ -716,8 +716,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
         private void SelectedSectionChanged(object sender, EventArgs e)
         {
             SelectedRefinementSection = sender as ISectionRefinementData;
-            var currentIndex = refinedSectionResults.IndexOf(SelectedRefinementSection);
-            CurrentRefinementResultImageIndex = currentIndex;
+            CurrentRefinementResultImageIndex = refinedSectionResults.IndexOf(SelectedRefinementSection);
         }
 
         private void AdjustSectionPlacement(ISectionRefinementData sectionToAdjust)
@@ -795,8 +794,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
         private void CreateAllSectionRefinementDataFromCutoutTemplate()
         {
             var firstSection = workflow.FoundSections.First();
-            var sectionIdToPreviewIdDict = previewLUT;
-            var firstPreview = sectionIdToPreviewIdDict[firstSection];
+            var firstPreview = previewLUT[firstSection];
 
             var initialPositionFound = false;
 
@@ -809,7 +807,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                 {
                     var sectionRefinementDataMarkedForDeletion = sectionRefinementFactory.CreateMarkedForDeletion(
                         annotationLayerForSection,
-                        sectionIdToPreviewIdDict[annotationLayerForSection],
+                        previewLUT[annotationLayerForSection],
                         cachedOriginalCutoutResolution, 
                         cachedOriginalCutoutPixelSize,
                         cachedOriginalCutoutOffset, 
@@ -824,7 +822,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                 {
                     var sectionRefinementDataWithInitialState = sectionRefinementFactory.CreateFullyRefined(
                         annotationLayerForSection, 
-                        sectionIdToPreviewIdDict[annotationLayerForSection], 
+                        previewLUT[annotationLayerForSection], 
                         cachedOriginalCutoutResolution, 
                         cachedOriginalCutoutPixelSize,
                         cachedOriginalCutoutOffset, 
@@ -840,7 +838,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                 {
                     sectionRefinementData = sectionRefinementFactory.Create(
                         annotationLayerForSection,
-                        sectionIdToPreviewIdDict[annotationLayerForSection], 
+                        previewLUT[annotationLayerForSection], 
                         cachedOriginalCutoutResolution,
                         cachedOriginalCutoutPixelSize, 
                         cachedOriginalCutoutWidth, 
@@ -853,7 +851,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             refinedSectionResults.ForEach(x => x.Selected += SelectedSectionChanged);
         }
 
-        private void UpdateCurrentlyShowRefinementResultImage()
+        private void UpdateCurrentlyShownRefinementResultImage()
         {
             if (refinedSectionResults.Count == 0)
             {

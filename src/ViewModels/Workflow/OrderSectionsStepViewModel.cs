@@ -50,7 +50,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
                 });
             };
 
-            this.step.sectionSelected += (object sender, IAnnotationLayer selectedSection) =>
+            this.step.SectionSelected += (object sender, IAnnotationLayer selectedSection) =>
             {
                 CallOnUIThread(() =>
                 {

@@ -132,7 +132,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
         
         private void AvailableImagesChanged(object sender, EventArgs eventArgs)
         {
-            DispatcherService.Invoke(new Action(() =>
+            DispatcherService.Invoke(() =>
             {
                 try
                 {
@@ -157,7 +157,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
                                   "See logs for details.";
                     ShowError(message, e);
                 }
-            }));
+            });
         }
 
         private SelectableSearchImage BuildSelectableSearchImage(SearchImage inputImage, SelectableSearchImage parent)

@@ -262,7 +262,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
                 OnPropertyChanged(nameof(CanStartRefinement));
             }, nameof(ResetRefinementResultsCommand), false);
             AdjustCurrentSectionPlacementCommand = new MapsCommand(_ => step.AdjustSectionPlacement(), nameof(AdjustCurrentSectionPlacementCommand), false);
-            SaveAdjustmentCommand = new MapsCommand(_ => step.SaveAdjustement(), nameof(SaveAdjustmentCommand), false);
+            SaveAdjustmentCommand = new MapsCommand(_ => step.SaveAdjustment(), nameof(SaveAdjustmentCommand), false);
             SaveAdjustmentAndContinueCommand = new MapsAsyncCommand(_ => step.SaveAdjustmentAndContinue(), nameof(SaveAdjustmentAndContinueCommand), false);
             CancelAdjustmentCommand = new MapsCommand(_ => step.CancelAdjustment(), nameof(CancelAdjustmentCommand), false);
             MarkSectionForDeletionCommand = new MapsCommand(_ => step.MarkSectionForDeletion(), nameof(MarkSectionForDeletionCommand), false);

@@ -39,25 +39,25 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             List<Guid> ids = new List<Guid>();
             List<Guid> jobs = new List<Guid>();
 
-            Dictionary<Maps.Plugins.Interfaces.IAnnotationLayer, Guid> LUT = this.workflow.GetSectionPreviewLUT();
-            foreach (Guid g in LUT.Values)
+            Dictionary<Maps.Plugins.Interfaces.IAnnotationLayer, Guid> sectionPreviewLut = this.workflow.GetSectionPreviewLUT();
+            foreach (Guid previewId in sectionPreviewLut.Values)
             {
-                ITileLayer l = this.layersManagerService.FindLayer(g) as ITileLayer;
-                if (l != null)
+                ITileLayer previewLayer = this.layersManagerService.FindLayer(previewId) as ITileLayer;
+                if (previewLayer != null)
                 {
-                    if (!l.AllTilesAreAcquired)
+                    if (!previewLayer.AllTilesAreAcquired)
                     {
-                        ids.Add(g);
+                        ids.Add(previewId);
                     }
                 }
             }
 
             foreach (Guid previewGuid in ids)
             {
-                IAcquisitionJob aj = this.jobDirector.FindJob<IAcquisitionJob>(job => job.Contains(previewGuid));
-                if (aj != null)
+                IAcquisitionJob acquisitionJob = this.jobDirector.FindJob<IAcquisitionJob>(job => job.Contains(previewGuid));
+                if (acquisitionJob != null)
                 {
-                    jobs.Add(aj.Guid);
+                    jobs.Add(acquisitionJob.Guid);
                 }
             }
 

@@ -46,7 +46,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
 
             System.Drawing.Bitmap imageCutout = null;
             AutoResetEvent cutoutWait = new AutoResetEvent(false);
-            dispatcherService.Invoke(new Action(() =>
+            dispatcherService.Invoke(() =>
             {
                 try
                 {
@@ -56,7 +56,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                 {
                     cutoutWait.Set();
                 }
-            }));
+            });
             cutoutWait.WaitOne();
 
             if (fileWrap.Exists(filePath))
@@ -78,20 +78,20 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             using (System.Drawing.Bitmap image = new System.Drawing.Bitmap(filePath))
             {
                 // try scaled by height
-                double heightScale = 1.0;
+                double scale = 1.0;
                 if (image.Height > maxHeight)
                 {
-                    heightScale = maxHeight / image.Height;
+                    scale = maxHeight / image.Height;
                 }
 
                 // if that causes it to be to large, also scale by width
-                double scaledWidth = image.Width * heightScale;
+                double scaledWidth = image.Width * scale;
                 if (scaledWidth > maxWidth)
                 {
-                    heightScale *= maxWidth / scaledWidth;
+                    scale *= maxWidth / scaledWidth;
                 }
 
-                return new System.Drawing.Bitmap(image, new System.Drawing.Size((int)(image.Width*heightScale), (int)(image.Height*heightScale)));
+                return new System.Drawing.Bitmap(image, new System.Drawing.Size((int)(image.Width*scale), (int)(image.Height*scale)));
             }
         }
     }
