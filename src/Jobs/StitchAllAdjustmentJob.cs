@@ -15,14 +15,14 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Jobs
         
         public string StitchAllResultsDirectory { get; }
         public ILayerGroup TileSetArrayGroup { get; }
-        public StitchAllAdjustmentJob(string stitchAllDirectory, ILayerGroup tsArrayGroup)
+        public StitchAllAdjustmentJob(string stitchAllDirectory, ILayerGroup tileSetArrayGroup)
         {
             this.PluginGuid = PluginGuidHolder.Guid;
             this.StitchAllResultsDirectory= stitchAllDirectory;
             this.UsesMicroscope = false;
             CanBeStarted = true;
             IsScheduled = true;
-            this.TileSetArrayGroup = tsArrayGroup;
+            this.TileSetArrayGroup = tileSetArrayGroup;
             JobState = JobState.Idle;
         }
         

@@ -212,45 +212,45 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Jobs
             var maxSize = this.FindMaxDimensionsOfImages(stitchAllResultsDir, cancelTrigger);
             
 
-            foreach (var stitchedImagFilePath in directory.GetFiles(stitchAllResultsDir))
+            foreach (var stitchedImageFilePath in directory.GetFiles(stitchAllResultsDir))
             {
                 if (cancelTrigger.IsCancellationRequested)
                 {
                     throw new OperationCanceledException();
                 }
 
-                if (path.GetExtension(stitchedImagFilePath) != ".tif")
+                if (path.GetExtension(stitchedImageFilePath) != ".tif")
                 {
                     continue;
                 }
 
-                var size = this.openCV.GetImageSize(stitchedImagFilePath);
+                var size = this.openCV.GetImageSize(stitchedImageFilePath);
                 if (size.Width != maxSize.Width || size.Height != maxSize.Height)
                 {
-                    this.openCV.BloatImage(stitchedImagFilePath, maxSize);
+                    this.openCV.BloatImage(stitchedImageFilePath, maxSize);
                 }
             }
 
         }
 
-        private OpenCvSharp.Size FindMaxDimensionsOfImages(string stitchAllResultsDir, CancellationTokenSource cancellationToken)
+        private OpenCvSharp.Size FindMaxDimensionsOfImages(string stitchAllResultsDir, CancellationTokenSource cancelTrigger)
         {
             var maxWidth = 0;
             var maxHeight = 0;
 
-            foreach (var stitchedImagFilePath in directory.GetFiles(stitchAllResultsDir))
+            foreach (var stitchedImageFilePath in directory.GetFiles(stitchAllResultsDir))
             {
-                if (cancellationToken.IsCancellationRequested)
+                if (cancelTrigger.IsCancellationRequested)
                 {
                     throw new OperationCanceledException();
                 }
 
-                if (path.GetExtension(stitchedImagFilePath) != ".tif")
+                if (path.GetExtension(stitchedImageFilePath) != ".tif")
                 {
                     continue;
                 }
 
-                var size = openCV.GetImageSize(stitchedImagFilePath);
+                var size = openCV.GetImageSize(stitchedImageFilePath);
                 
                 if (size.Width > maxWidth)
                 {

@@ -255,10 +255,10 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager
 
             // Have to manually wire up collection changed since copy-constructor TileLayerData is only
             //   called when we add a new entry instead of manipulating an existing entry.
-            this.Layers.CollectionChanged += new NotifyCollectionChangedEventHandler((object sender, NotifyCollectionChangedEventArgs args) =>
+            this.Layers.CollectionChanged += (sender, args) =>
             {
                 this.LayerData = this.Layers.ToList();
-            });
+            };
         }
 
         protected override void InternalOnDeserialized(StreamingContext context)
@@ -278,24 +278,24 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager
 
             // Have to manually wire up collection changed since copy-constructor TileLayerData is only
             //   called when we add a new entry instead of manipulating an existing entry.
-            this.Layers.CollectionChanged += new NotifyCollectionChangedEventHandler((object sender, NotifyCollectionChangedEventArgs args) =>
+            this.Layers.CollectionChanged += (sender, args) =>
             {
                 this.LayerData = this.Layers.ToList();
-            });
+            };
         }
 
         public override void CopyFrom(IAcquisitionParameters iAcquisitionParameters, AcquisitionParameterCopyOptions options)
         {
-            var lp = iAcquisitionParameters as SectionParameters;
-            if (lp != null)
+            var sectionParameters = iAcquisitionParameters as SectionParameters;
+            if (sectionParameters != null)
             {
-                var layers = lp.Layers.ToList();
+                var layers = sectionParameters.Layers.ToList();
                 this.Layers.Clear();
                 foreach (var layerData in layers)
                 {
                     this.Layers.Add(layerData);
                 }
-                this.SectionIndex = lp.SectionIndex;
+                this.SectionIndex = sectionParameters.SectionIndex;
             }
 
             base.CopyFrom(iAcquisitionParameters, options);
@@ -332,7 +332,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager
 
         public ApplyChangesOption ChangeMode { get; set; }
 
-        private void debounceTimer_Elapsed(object sender, ElapsedEventArgs e)
+        private void UpdateTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             updateTimer?.Stop();
 
@@ -353,21 +353,21 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager
             }
 
             this.updateTimer.AutoReset = false;
-            this.updateTimer.Elapsed += debounceTimer_Elapsed;
+            this.updateTimer.Elapsed += UpdateTimer_Elapsed;
         }
 
         public void UpdateLayersToControl(IList<ITileLayer> layers)
         {
             foreach (var layer in this.tileLayersToControl)
             {
-                this.DettachHandlers(layer);
+                this.DetachHandlers(layer);
             }
 
             this.tileLayersToControl = layers.ToList();
 
             foreach (var tileLayer in this.tileLayersToControl)
             {
-                this.DettachHandlers(tileLayer);
+                this.DetachHandlers(tileLayer);
                 this.AttachHandlers(tileLayer);
             }
         }
@@ -425,7 +425,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager
             tileLayer.ScanRotationChanged += this.ScanRotationChanged;
         }
 
-        private void DettachHandlers(ITileLayer tileLayer)
+        private void DetachHandlers(ITileLayer tileLayer)
         {
             tileLayer.DragFinished -= this.TileLayerDragged;
             tileLayer.DragStarted -= this.TileLayerDragStarted;
@@ -528,14 +528,14 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager
                         currentPosition.Z,
                         currentPosition.R + targetLayerRotation);
                 var targetOrigin = targetLayer.Origin.ToBaseType();
-                var deltaR = this.arrayTomoHelper.FindSectionThatHasTileLayer(targetLayer).Rotation - selectedSectionRotation; ;
-                var currentAdjusted = MathHelper.AdjustPostionForRotation(deltaR, currentPosition, selectedSection.Origin);
-                var newAdjusted = MathHelper.AdjustPostionForRotation(deltaR, newPosition, selectedSection.Origin);
+                var deltaR = this.arrayTomoHelper.FindSectionThatHasTileLayer(targetLayer).Rotation - selectedSectionRotation;
+                var currentAdjusted = MathHelper.AdjustPositionForRotation(deltaR, currentPosition, selectedSection.Origin);
+                var newAdjusted = MathHelper.AdjustPositionForRotation(deltaR, newPosition, selectedSection.Origin);
 
                 var stageXDelta = newAdjusted.X.Value - currentAdjusted.X.Value;
                 var stageYDelta = newAdjusted.Y.Value - currentAdjusted.Y.Value;
 
-                var targetMosaic = new Position(
+                var newTargetOrigin = new Position(
                     targetOrigin.X + stageXDelta,
                     targetOrigin.Y + stageYDelta,
                     targetOrigin.Z,
@@ -544,7 +544,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager
                 targetLayer.DragFinished -= this.TileLayerDragged;
                 targetLayer.DragStarted -= this.TileLayerDragStarted;
                 targetLayer.OriginChanged -= this.TileLayerOriginChanged;
-                targetLayer.Origin = targetMosaic.ToPluginType();
+                targetLayer.Origin = newTargetOrigin.ToPluginType();
                 targetLayer.OriginChanged += this.TileLayerOriginChanged;
                 targetLayer.DragFinished += this.TileLayerDragged;
                 targetLayer.DragStarted += this.TileLayerDragStarted;

@@ -91,6 +91,6 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager
 
         void LockAllKnownSections();
 
-        void UnLockAllKnownSections();
+        void UnlockAllKnownSections();
     }
 }

@@ -39,10 +39,10 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager
             }
         }
 
-        public LayerData(Guid layerG, Guid parentG)
+        public LayerData(Guid layerGuid, Guid parentLayerGuid)
         {
-            this.LayerGuid = layerG;
-            this.ParentLayerGuid = parentG;
+            this.LayerGuid = layerGuid;
+            this.ParentLayerGuid = parentLayerGuid;
         }
     }
 }

@@ -66,7 +66,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager
             }
         }
 
-        public bool StitchDuringAquisition
+        public bool StitchDuringAcquisition
         {
             get
             {
@@ -76,7 +76,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager
             set
             {
                 this.stitchDuringAquisition = value;
-                this.OnPropertyChanged("StitchDuringAquisition");
+                this.OnPropertyChanged("StitchDuringAcquisition");
             }
         }
 

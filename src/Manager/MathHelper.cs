@@ -29,16 +29,14 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager
             return new Angle(totalDegrees, Angle.AngleUnit.Degrees);
         }
 
-        public static Position AdjustPostionForRotation(Angle rotation, Position originalPosition, Position rotationPoint)
+        public static Position AdjustPositionForRotation(Angle rotation, Position originalPosition, Position rotationPoint)
         {
-            Matrix matrix;
-            matrix = Matrix.Identity;
+            Matrix matrix = Matrix.Identity;
             matrix.RotateAt(rotation.Degrees, rotationPoint.X.Value.Micrometers, rotationPoint.Y.Value.Micrometers);
             var point = new Point(originalPosition.X.Value.Micrometers, originalPosition.Y.Value.Micrometers);
             point = matrix.Transform(point);
 
-            var rotatedPosition = new Position(new Length(point.X, Length.LengthUnit.Micrometers), new Length(point.Y,Length.LengthUnit.Micrometers), originalPosition.Z, originalPosition.R, originalPosition.AT, originalPosition.BT);
-            return rotatedPosition;
+            return new Position(new Length(point.X, Length.LengthUnit.Micrometers), new Length(point.Y,Length.LengthUnit.Micrometers), originalPosition.Z, originalPosition.R, originalPosition.AT, originalPosition.BT);
         }
     }
 }

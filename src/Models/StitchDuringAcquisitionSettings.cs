@@ -42,14 +42,14 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Models
                     return false;
                 }
 
-                return this.arrayTomoDataService.GetOrCreateParameters(this.TileSetArrayLayerGroup).StitchDuringAquisition;
+                return this.arrayTomoDataService.GetOrCreateParameters(this.TileSetArrayLayerGroup).StitchDuringAcquisition;
             }
 
             set
             {
                 if (this.TileSetArrayLayerGroup != null)
                 {
-                    this.arrayTomoDataService.GetOrCreateParameters(this.TileSetArrayLayerGroup).StitchDuringAquisition = value;
+                    this.arrayTomoDataService.GetOrCreateParameters(this.TileSetArrayLayerGroup).StitchDuringAcquisition = value;
                     this.StitchDuringAcquisitionCheckedChanged?.Invoke(this, EventArgs.Empty);
                 }
             }
@@ -278,8 +278,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Models
 
         private void CheckIfStitchDuringAcquisitionIsAvailable()
         {
-            var areAnyTileSetsInArrayAcquired = this.AreAnyTileSetsInArrayAcquired();
-            this.StitchDuringAcquisitionSettingsEnabled = !areAnyTileSetsInArrayAcquired;
+            this.StitchDuringAcquisitionSettingsEnabled = !this.AreAnyTileSetsInArrayAcquired();
         }
 
         private void CheckIfFinalizeStitchResultsIsAvailable()

@@ -72,7 +72,7 @@ namespace ArrayTomography.Tests
             f.ArrayTomoWorkflowStateService.SaveSectionOrderStatus(sample, true);
             f.ArrayTomoWorkflowStateService.SaveSectionPreviewLayergroup(sample, previewGroup);
             f.ArrayTomoWorkflowStateService.SaveSectionPreviewLinking(sample, new Dictionary<IAnnotationLayer, Guid> { { section, previewGuid } });
-            f.ArrayTomoDataService.GetOrCreateParameters(array).StitchDuringAquisition = true;
+            f.ArrayTomoDataService.GetOrCreateParameters(array).StitchDuringAcquisition = true;
             f.ArrayTomoDataService.GetOrCreateParameters(array).StitchedResultsDirectory = "/data/stitched";
 
             // read back by services that did not save them: the data lives with the layers
@@ -83,7 +83,7 @@ namespace ArrayTomography.Tests
             Assert.Same(previewGroup, state.SectionPreviewGroup);
             Assert.Equal(previewGuid, Assert.Single(state.SectionPreviewLUT, kv => kv.Key == section).Value);
             Assert.Equal(2, reader.GetParameters(section).SectionIndex);
-            Assert.True(reader.GetParameters(array).StitchDuringAquisition);
+            Assert.True(reader.GetParameters(array).StitchDuringAcquisition);
             Assert.Equal("/data/stitched", reader.GetParameters(array).StitchedResultsDirectory);
         }
 
@@ -339,11 +339,11 @@ namespace ArrayTomography.Tests
             try
             {
                 f.ArrayTomoWorkflowStateService.SetRefinementImageFile(section, file, Um(0.5));
-                var found = f.ArrayTomoWorkflowStateService.GetRefinmentImageFileName(section);
+                var found = f.ArrayTomoWorkflowStateService.GetRefinementImageFileName(section);
                 File.Delete(file);
 
                 Assert.Equal(Tuple.Create(file, Um(0.5)), found);
-                Assert.Null(f.ArrayTomoWorkflowStateService.GetRefinmentImageFileName(section));
+                Assert.Null(f.ArrayTomoWorkflowStateService.GetRefinementImageFileName(section));
                 Assert.Null(f.ArrayTomoDataService.GetParameters(section).RefinementImageFile);
             }
             finally
@@ -468,7 +468,7 @@ namespace ArrayTomography.Tests
         [Fact]
         public void MathHelperRotatesAPositionAboutAPointAndNormalizesAngles()
         {
-            var rotated = MathHelper.AdjustPostionForRotation(Angle.FromDegrees(90), Pos(20, 10, 5), Pos(10, 10));
+            var rotated = MathHelper.AdjustPositionForRotation(Angle.FromDegrees(90), Pos(20, 10, 5), Pos(10, 10));
 
             AssertAt(10, 20, rotated);
             Assert.Equal(5, rotated.R.Value.Degrees, Precision);

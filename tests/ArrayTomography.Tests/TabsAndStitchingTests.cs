@@ -201,7 +201,7 @@ namespace ArrayTomography.Tests
 
             var expected = reply == MessageDialog.Result.Ok ? chosen : f.TempFolder;
             var parameters = f.ArrayTomoDataService.GetParameters(array);
-            Assert.True(parameters.StitchDuringAquisition);
+            Assert.True(parameters.StitchDuringAcquisition);
             Assert.Equal(expected, parameters.StitchedResultsDirectory);
             Assert.Equal(expected, settings.TargetDirectory);
             Assert.True(settings.StitchDuringRunAndStitchDuringAcquisitionSettingsEnabled);
@@ -254,7 +254,7 @@ namespace ArrayTomography.Tests
         {
             var array = NewTileSetArray(f, 2);
             var parameters = f.ArrayTomoDataService.GetParameters(array);
-            parameters.StitchDuringAquisition = stitch;
+            parameters.StitchDuringAcquisition = stitch;
             parameters.StitchedResultsDirectory = f.TempFolder;
             var tileSet = array.Layers[1];
 

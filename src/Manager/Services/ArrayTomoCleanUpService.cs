@@ -136,15 +136,15 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
 
         private void CleanupTileLayer(ITileLayer tileSet)
         {
-            IAnnotationLayer parentLayer = arrayTomoLayerHelper.FindSectionThatHasTileLayer(tileSet);
-            SectionParameters parameters = arrayTomoDataService.GetParameters(parentLayer);
+            IAnnotationLayer section = arrayTomoLayerHelper.FindSectionThatHasTileLayer(tileSet);
+            SectionParameters parameters = arrayTomoDataService.GetParameters(section);
             LayerData layerData = parameters.Layers.FirstOrDefault(item => item.LayerGuid == tileSet.Guid);
             parameters.Layers.Remove(layerData);
 
             ILayer parent = layersManagerService.FindLayer(layerData.ParentLayerGuid);
             if (parent is ILayerGroup parentLayerGroup && !tilesetArraysToCheckCleanup.Contains(parent))
             {
-                tilesetArraysToCheckCleanup.Add(parent as ILayerGroup);
+                tilesetArraysToCheckCleanup.Add(parentLayerGroup);
                 CleanupArrayTomo();
             }
         }
@@ -212,12 +212,12 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
                                 if (lut.ContainsKey(section))
                                 {
                                     Guid layerId = lut[section];
-                                    ILayer layerObj = this.layersManagerService.FindLayer(layerId);
-                                    if (layerObj != null)
+                                    ILayer previewLayer = this.layersManagerService.FindLayer(layerId);
+                                    if (previewLayer != null)
                                     {
                                         string name = section.DisplayName.TrimEnd(layerNameTrimKey.ToCharArray()) + this.arrayTomoLayerNameService.SectionPreviewPostfix + layerNameTrimKey;
-                                        layerObj.DisplayName = name;
-                                        AddLayerToTrim(layerObj);
+                                        previewLayer.DisplayName = name;
+                                        AddLayerToTrim(previewLayer);
                                     }
                                 }
                             }

@@ -242,8 +242,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
         /// <returns>The group that represents the preview for sections that are in refinement.</returns>
         public ILayerGroup CreateSectionRefinementPreviewGroup()
         {
-            ILayerGroup sectionPreviewGroup = layersManagerService.CreateLayerGroup(arrayTomoLayerNameService.SectionRefinementPreviewGroupName);
-            return sectionPreviewGroup;
+            return layersManagerService.CreateLayerGroup(arrayTomoLayerNameService.SectionRefinementPreviewGroupName);
         }
 
         private Position FindCorrectPositionOfTilesetInSection(IAnnotationLayer targetSection, ITileLayer existingTileSet)
@@ -251,10 +250,10 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
             if (existingTileSet != null)
             {
                 IAnnotationLayer originalSection = arrayTomoLayerHelper.FindSectionThatHasTileLayer(existingTileSet);
-                Angle originalTilesetOriginZeroAngleDeg = (existingTileSet.Origin.R.HasValue) ? existingTileSet.Origin.R.Value.ToBaseType() : Angle.Empty;
+                Angle originalTilesetOriginAngle = (existingTileSet.Origin.R.HasValue) ? existingTileSet.Origin.R.Value.ToBaseType() : Angle.Empty;
 
-                Angle absoluteOriginalSectionRotation = ((originalSection.Origin.R.HasValue) ? originalSection.Origin.R.Value : Angle.Empty) - originalTilesetOriginZeroAngleDeg;
-                Angle absoluteTargetSectionRotation = ((targetSection.Origin.R.HasValue) ? targetSection.Origin.R.Value : Angle.Empty) - originalTilesetOriginZeroAngleDeg;
+                Angle absoluteOriginalSectionRotation = ((originalSection.Origin.R.HasValue) ? originalSection.Origin.R.Value : Angle.Empty) - originalTilesetOriginAngle;
+                Angle absoluteTargetSectionRotation = ((targetSection.Origin.R.HasValue) ? targetSection.Origin.R.Value : Angle.Empty) - originalTilesetOriginAngle;
 
                 Matrix originalSectionTransform = originalSection.Transform;
                 Matrix targetSectionTransform = targetSection.Transform;
@@ -281,7 +280,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
                 Length newPositionX = Length.FromMeters(newPosition.X);
                 Length newPositionY = Length.FromMeters(newPosition.Y);
                 Length? z = null;
-                Angle? r = ((existingTileSet.Origin.R.HasValue)) ? (Angle?)existingTileSet.Origin.R.Value.ToBaseType() : null;
+                Angle? r = existingTileSet.Origin.R.HasValue ? existingTileSet.Origin.R.Value.ToBaseType() : null;
                 Angle? at = null;
                 Angle? bt = null;
 

@@ -97,9 +97,9 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
 			var projectedOriginX = secondSection.Origin.X.Value.Meters + deltaX;
 			var projectedOriginY = secondSection.Origin.Y.Value.Meters + deltaY;
 			var projectedSecondSectionOrigin = new Position(projectedOriginX, projectedOriginY, null, null, null, null);
-			var rotatedOriginUsingSecondSectinons = MathHelper.AdjustPostionForRotation(deltaStageRotation, projectedSecondSectionOrigin, secondSection.Origin);
-			var deltaOriginX = rotatedOriginUsingSecondSectinons.X.Value.Meters - secondSection.StagePosition.X.Value.Meters;
-			var deltaOriginY = rotatedOriginUsingSecondSectinons.Y.Value.Meters - secondSection.StagePosition.Y.Value.Meters;
+			var rotatedOriginUsingSecondSection = MathHelper.AdjustPositionForRotation(deltaStageRotation, projectedSecondSectionOrigin, secondSection.Origin);
+			var deltaOriginX = rotatedOriginUsingSecondSection.X.Value.Meters - secondSection.StagePosition.X.Value.Meters;
+			var deltaOriginY = rotatedOriginUsingSecondSection.Y.Value.Meters - secondSection.StagePosition.Y.Value.Meters;
 
 			var actualFovX = viewerService.ActualFieldOfView.X.Meters;
 			var actualFovY = viewerService.ActualFieldOfView.Y.Meters;
@@ -109,7 +109,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
 			// offset the current actual fov to get the new offset position of the origin of the second section
 			var currentActualFov = new Position(actualFovX, actualFovY, null, null, null, null);
 			var offsetFov = new Position(currentActualFov.X.Value.Meters + deltaOriginX, currentActualFov.Y.Value.Meters + deltaOriginY, null, null, null, null);
-			var rotatedOffsetFov = MathHelper.AdjustPostionForRotation(deltaStageRotation, offsetFov, rotatedOriginUsingSecondSectinons);
+			var rotatedOffsetFov = MathHelper.AdjustPositionForRotation(deltaStageRotation, offsetFov, rotatedOriginUsingSecondSection);
 			var newFov = viewerService.ActualFieldOfView;
 			newFov.X = new LengthValue(rotatedOffsetFov.X.Value.Meters);
 			newFov.Y = new LengthValue(rotatedOffsetFov.Y.Value.Meters);
@@ -119,25 +119,25 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
 		public void MoveViewToSection(IAnnotationLayer currentSection, IAnnotationLayer targetSection, bool animate) {
 
 			// take out the effect of stage rotation afte the current section is rotated.
-			var zeroLength = (Length?) Length.FromMeters(0);
+			var zeroLength = Length.FromMeters(0);
 			var zeroPosition = new Position {X = zeroLength, Y = zeroLength};
 			var deltaSection1StageRotation = currentSection.StageRotation - microscopeManager.CurrentStagePosition.R.Value;
 			var deltaSection2StageRotation = targetSection.StageRotation - microscopeManager.CurrentStagePosition.R.Value;
-			Position section1OriginRotatedByDeltaStageRotation = MathHelper.AdjustPostionForRotation(deltaSection1StageRotation, currentSection.Origin, zeroPosition);
-			Position section2OriginRotatedByDeltaStageRotation = MathHelper.AdjustPostionForRotation(deltaSection2StageRotation, targetSection.Origin, zeroPosition);
+			Position section1OriginRotatedByDeltaStageRotation = MathHelper.AdjustPositionForRotation(deltaSection1StageRotation, currentSection.Origin, zeroPosition);
+			Position section2OriginRotatedByDeltaStageRotation = MathHelper.AdjustPositionForRotation(deltaSection2StageRotation, targetSection.Origin, zeroPosition);
 
 			// center the view on the current stage position
-			var halfSciFovX = Length.FromMeters(viewerService.ActualFieldOfView.X.Meters);
-			var halfSciFovY = Length.FromMeters(viewerService.ActualFieldOfView.Y.Meters);
-			var deltaXInCenteredView = halfSciFovX - section1OriginRotatedByDeltaStageRotation.X.Value;
-			var deltaYInCenteredView = halfSciFovY - section1OriginRotatedByDeltaStageRotation.Y.Value;
-			var projecterdX = section2OriginRotatedByDeltaStageRotation.X.Value + deltaXInCenteredView;
-			var projecterdY = section2OriginRotatedByDeltaStageRotation.Y.Value + deltaYInCenteredView;
+			var fovCenterX = Length.FromMeters(viewerService.ActualFieldOfView.X.Meters);
+			var fovCenterY = Length.FromMeters(viewerService.ActualFieldOfView.Y.Meters);
+			var deltaXInCenteredView = fovCenterX - section1OriginRotatedByDeltaStageRotation.X.Value;
+			var deltaYInCenteredView = fovCenterY - section1OriginRotatedByDeltaStageRotation.Y.Value;
+			var projectedX = section2OriginRotatedByDeltaStageRotation.X.Value + deltaXInCenteredView;
+			var projectedY = section2OriginRotatedByDeltaStageRotation.Y.Value + deltaYInCenteredView;
 
 			// undo the rotation of the second sections origin  & adust the origin for any rotation it will see in the topography window.
-			var projectedOrigin = new Position { X = projecterdX, Y = projecterdY};
+			var projectedOrigin = new Position { X = projectedX, Y = projectedY};
 			var deltaSectionRotation = (targetSection.Rotation + targetSection.StageRotation) - (currentSection.Rotation + currentSection.StageRotation);
-			Position projectedOriginCorrectingForStageRotation = MathHelper.AdjustPostionForRotation(deltaSectionRotation, projectedOrigin, section2OriginRotatedByDeltaStageRotation);
+			Position projectedOriginCorrectingForStageRotation = MathHelper.AdjustPositionForRotation(deltaSectionRotation, projectedOrigin, section2OriginRotatedByDeltaStageRotation);
 
 			// offset the current actual fov to get the new offset position of the origin of the second section	
 			var newFov = viewerService.ActualFieldOfView;
@@ -180,44 +180,44 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
 			var bottomLeft = new Point(originX - halfSectionWidth, originY + halfSectionHeight);
 			var rotatedRectangle = new[] {topLeft, topRight, bottomRight, bottomLeft};
 			sectionRotationMatrix.Transform(rotatedRectangle);
-			var tranlatedOrigin = new Point(originX, originY);
+			var translatedOrigin = new Point(originX, originY);
 			var pointsToTransform = new[] {new Point(0, 0), new Point(1, 0)};
 			// now transform the points back to the tomo plugins transformation to get the tilt correct.
 			sectionTransform.Transform(pointsToTransform);
 			sectionTransform.Transform(rotatedRectangle);
-			tranlatedOrigin = sectionTransform.Transform(tranlatedOrigin);
+			translatedOrigin = sectionTransform.Transform(translatedOrigin);
 			// calculate the angle of the line between the two points and it to the the rotation ot the section 
 			var p0X = pointsToTransform[0].X;
 			var p0Y = pointsToTransform[0].Y;
 			var p1X = pointsToTransform[1].X;
 			var p1Y = pointsToTransform[1].Y;
-			double tangentAngThe;
+			double tangentAngle;
 			if (p0X < p1X) {
 				if (p0Y < p1Y) {
-					var sign_of_tangent = p1X - p0X;
-					tangentAngThe = Math.Atan((p1Y - p0Y) / sign_of_tangent);
+					var deltaX = p1X - p0X;
+					tangentAngle = Math.Atan((p1Y - p0Y) / deltaX);
 				} else {
-					var sign_of_tangent = p1X - p0X;
-					tangentAngThe = -Math.Atan((p0Y - p1Y) / sign_of_tangent);
+					var deltaX = p1X - p0X;
+					tangentAngle = -Math.Atan((p0Y - p1Y) / deltaX);
 				}
 			} else {
 				if (p0Y < p1Y) {
-					var sign_of_tangent = p0X - p1X;
-					tangentAngThe = Math.PI - Math.Atan((p1Y - p0Y) / sign_of_tangent);
+					var deltaX = p0X - p1X;
+					tangentAngle = Math.PI - Math.Atan((p1Y - p0Y) / deltaX);
 				} else {
-					var sign_of_tangent = p0X - p1X;
-					tangentAngThe = Math.Atan((p0Y - p1Y) / sign_of_tangent) - Math.PI;
+					var deltaX = p0X - p1X;
+					tangentAngle = Math.Atan((p0Y - p1Y) / deltaX) - Math.PI;
 				}
 			}
-			var sectionAlignment = Angle.FromRadians(tangentAngThe);
+			var sectionAlignment = Angle.FromRadians(tangentAngle);
 			// rotation is from the bottom right point which would be bulb bottom left in RENDARIO coord system
-			var stageRotation = (section.Rotation) - (sectionAlignment);
+			var rectangleRotation = section.Rotation - sectionAlignment;
 			// calculate the length of the transformed section between the the top left and bottom left point which would be bulb  top left and top right in RENDARIO coord system
 			var length =  new Length(DetermineDistanceBetweenPoints(rotatedRectangle[0],rotatedRectangle[1]));
 			var width =  new Length(DetermineDistanceBetweenPoints(rotatedRectangle[1],rotatedRectangle[2]));
-			var originLength = new Length(tranlatedOrigin.X);
-			var originWidth = new Length(tranlatedOrigin.Y);
-			var transformedRect = new FovRectangle(originLength, originWidth, length, width, section.StageRotation, stageRotation);
+			var transformedOriginX = new Length(translatedOrigin.X);
+			var transformedOriginY = new Length(translatedOrigin.Y);
+			var transformedRect = new FovRectangle(transformedOriginX, transformedOriginY, length, width, section.StageRotation, rectangleRotation);
 			return transformedRect;
 		}
 
@@ -241,44 +241,44 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
 			var bottomLeft = new Point(originX - halfSectionWidth, originY + halfSectionHeight);
 			var rotatedRectangle = new[] {topLeft, topRight, bottomRight, bottomLeft};
 			sectionRotationMatrix.Transform(rotatedRectangle);
-			var tranlatedOrigin = new Point(originX, originY);
+			var translatedOrigin = new Point(originX, originY);
 			var pointsToTransform = new[] {new Point(0, 0), new Point(1, 0)};
 			// now transform the points back to the tomo plugins transformation to get the tilt correct.
 			sectionTransform.Transform(pointsToTransform);
 			sectionTransform.Transform(rotatedRectangle);
-		    tranlatedOrigin = sectionTransform.Transform(tranlatedOrigin);
+		    translatedOrigin = sectionTransform.Transform(translatedOrigin);
 			// calculate the angle of the line between the two points and it to the the rotation ot the section 
 			var p0X = pointsToTransform[0].X;
 			var p0Y = pointsToTransform[0].Y;
 			var p1X = pointsToTransform[1].X;
 			var p1Y = pointsToTransform[1].Y;
-			double tangentAngThe;
+			double tangentAngle;
 			if (p0X < p1X) {
 				if (p0Y < p1Y) {
-					var sign_of_tangent = p1X - p0X;
-					tangentAngThe = Math.Atan((p1Y - p0Y) / sign_of_tangent);
+					var deltaX = p1X - p0X;
+					tangentAngle = Math.Atan((p1Y - p0Y) / deltaX);
 				} else {
-					var sign_of_tangent = p1X - p0X;
-					tangentAngThe = Math.Atan((p0Y - p1Y) / sign_of_tangent);
+					var deltaX = p1X - p0X;
+					tangentAngle = Math.Atan((p0Y - p1Y) / deltaX);
 				}
 			} else {
 				if (p0Y < p1Y) {
-					var sign_of_tangent = p0X - p1X;
-					tangentAngThe = Math.Atan((p1Y - p0Y) / sign_of_tangent);
+					var deltaX = p0X - p1X;
+					tangentAngle = Math.Atan((p1Y - p0Y) / deltaX);
 				} else {
-					var sign_of_tangent = p0X - p1X;
-					tangentAngThe = Math.Atan((p0Y - p1Y) / sign_of_tangent);
+					var deltaX = p0X - p1X;
+					tangentAngle = Math.Atan((p0Y - p1Y) / deltaX);
 				}
 			}
-			var sectionAlignment = Angle.FromRadians(tangentAngThe);
+			var sectionAlignment = Angle.FromRadians(tangentAngle);
 			// RENDARIO rotation is from the bottom right point (which would be bulb bottom left in RENDARIO coord system)
-			var stageRotation = section.Rotation - sectionAlignment;
+			var rectangleRotation = section.Rotation - sectionAlignment;
 			// calculate the length of the transformed section between the the top left and bottom left point which would be bulb  top left and top right in RENDARIO coord system
 			var length =  new Length(DetermineDistanceBetweenPoints(rotatedRectangle[0],rotatedRectangle[1]));
 			var width =  new Length(DetermineDistanceBetweenPoints(rotatedRectangle[1],rotatedRectangle[2]));
-			var originLength = new Length(tranlatedOrigin.X);
-			var originWidth = new Length(tranlatedOrigin.Y);
-			var transformedRect = new FovRectangle(originLength, originWidth, length, width, section.StageRotation, stageRotation);
+			var transformedOriginX = new Length(translatedOrigin.X);
+			var transformedOriginY = new Length(translatedOrigin.Y);
+			var transformedRect = new FovRectangle(transformedOriginX, transformedOriginY, length, width, section.StageRotation, rectangleRotation);
 			return transformedRect;
 		}
 
@@ -316,18 +316,18 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
 		private void ProjectChanged() {
 			try {
 				ClearLayerCaches();
-				foreach (var layers in layersManagerService.GetRootLayerGroups()) {
-					var arrayTomo = arrayTomoDataService.GetParameters(layers);
-					if (arrayTomo == null || arrayTomo.ArrayTomoLayerType != ArrayTomoLayerType.SampleArrayGroup)
+				foreach (var rootGroup in layersManagerService.GetRootLayerGroups()) {
+					var rootGroupParameters = arrayTomoDataService.GetParameters(rootGroup);
+					if (rootGroupParameters == null || rootGroupParameters.ArrayTomoLayerType != ArrayTomoLayerType.SampleArrayGroup)
 						continue;
-					CurrentSampleArrayGroup = layers;
+					CurrentSampleArrayGroup = rootGroup;
 					foreach (var layer in CurrentSampleArrayGroup.Layers) {
 						if (layer is ILayerGroup layerGroup) {
 							var parameters = arrayTomoDataService.GetParameters(layerGroup);
 							if (parameters.ArrayTomoLayerType == ArrayTomoLayerType.SectionGroup) {
 								CurrentSectionGroup = layerGroup;
-								foreach (var layerLayer in CurrentSectionGroup.Layers) {
-									SetupSectionLayer(layerLayer as IAnnotationLayer);
+								foreach (var sectionLayer in CurrentSectionGroup.Layers) {
+									SetupSectionLayer(sectionLayer as IAnnotationLayer);
 								}
 							} else {
 								arrayTomoLayerNameService.RegisterTileSetArrayForNamingChange(layerGroup);

@@ -107,13 +107,13 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
             ILayerGroup sectionPreviewGroup = null;
             if (parameters.SectionPreviewGroupGuid != null)
             {
-                sectionPreviewGroup = layersManagerService.FindLayer(parameters.SectionPreviewGroupGuid.GetValueOrDefault()) as ILayerGroup;
+                sectionPreviewGroup = layersManagerService.FindLayer(parameters.SectionPreviewGroupGuid.Value) as ILayerGroup;
             }
             
             ILayerGroup sectionRefinementPreviewGroup = null;
             if (parameters.SectionRefinementPreviewGroupGuid != null)
             {
-                sectionRefinementPreviewGroup = layersManagerService.FindLayer(parameters.SectionRefinementPreviewGroupGuid.GetValueOrDefault()) as ILayerGroup;
+                sectionRefinementPreviewGroup = layersManagerService.FindLayer(parameters.SectionRefinementPreviewGroupGuid.Value) as ILayerGroup;
             }
 
             return new WorkflowStateData(parameters.OverviewPatternImage, parameters.SectionOrderSet, sectionPreviewLUT, sectionPreviewGroup, sectionRefinementPreviewGroup, parameters.DetectionMode);
@@ -138,7 +138,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
             parameters.RefinementImagePixelSize = pixelSize;
         }
 
-        public Tuple<string, Length> GetRefinmentImageFileName(IAnnotationLayer section)
+        public Tuple<string, Length> GetRefinementImageFileName(IAnnotationLayer section)
         {
             var parameters = arrayTomoDataService.GetParameters(section);
             var imageFile = parameters.RefinementImageFile;

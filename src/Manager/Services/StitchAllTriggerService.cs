@@ -48,7 +48,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
                     return;
                 
                 var parameters = arrayTomoDataService.GetParameters(parent);
-                if (parameters == null || !parameters.StitchDuringAquisition)
+                if (parameters == null || !parameters.StitchDuringAcquisition)
                     return;
                     
                 QueueStitchToFileJob(layer, parent, parameters);

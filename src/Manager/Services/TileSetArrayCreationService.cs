@@ -179,26 +179,26 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
         {
             using (loggingService.LogPerformance("Create Tile Set Array"))
             {
-                var originalSectionGroup = selectionService.CurrentLayer as ILayerGroup;
+                var originalTileSetArrayGroup = selectionService.CurrentLayer as ILayerGroup;
                 var sampleArrayGroup = arrayTomoLayerHelper.CurrentSampleArrayGroup;
 
                 var rename = dialogService.PromptForString("Tile Set Array Copy",
-                    "Enter a name for the new copy of the tile set array", originalSectionGroup.DisplayName + " Copy");
+                    "Enter a name for the new copy of the tile set array", originalTileSetArrayGroup.DisplayName + " Copy");
 
                 if (rename.Result == MessageDialog.Result.Cancel)
                 {
                     return;
                 }
 
-                var destinationSectionGroup = arrayTomoLayerCreationService.CreateTileArrayGroup(sampleArrayGroup);
-                destinationSectionGroup.DisplayName = rename.Value;
+                var destinationTileSetArrayGroup = arrayTomoLayerCreationService.CreateTileArrayGroup(sampleArrayGroup);
+                destinationTileSetArrayGroup.DisplayName = rename.Value;
 
                 using (var dialog = dialogService.ShowWaitingDialog("Generating copy of tile set array. Please wait...",
                            "Copying"))
                 {
                     dialog.IsCancelVisible = true;
 
-                    var layers = originalSectionGroup.Layers.ToList();
+                    var layers = originalTileSetArrayGroup.Layers.ToList();
 
                     var numLayers = layers.Count;
                     var i = 0.0d;
@@ -211,7 +211,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
 
                         var section = arrayTomoLayerHelper.FindSectionThatHasTileLayer(tileLayer);
 
-                        arrayTomoLayerCreationService.CopyTileSetToSection(destinationSectionGroup, section, tileLayer);
+                        arrayTomoLayerCreationService.CopyTileSetToSection(destinationTileSetArrayGroup, section, tileLayer);
 
                         dialog.Content.Description = $"Copying: {i} / {numLayers}";
                         i++;
@@ -223,7 +223,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
                     }
                 }
 
-                tileSetArrayService.RegisterTileSetArrayForSynchronization(destinationSectionGroup);
+                tileSetArrayService.RegisterTileSetArrayForSynchronization(destinationTileSetArrayGroup);
             }
         }
 
@@ -278,7 +278,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
             };
 
             var zeroOriginAdjustedForStageRotation =
-                MathHelper.AdjustPostionForRotation(stageRotation, rectangleOrigin, zeroOrigin);
+                MathHelper.AdjustPositionForRotation(stageRotation, rectangleOrigin, zeroOrigin);
             var rectVerticesAdjustedForStageRotation = AdjustPositionsByRotation(rectVertices, zeroOrigin, stageRotation);
 
             var rectVerticesAdjustedForCompuRotation = AdjustPositionsByRotation(
@@ -295,7 +295,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
             for (var i = 0; i < positionsToAdjust.Length; i++)
             {
                 adjustedPositions[i] =
-                    MathHelper.AdjustPostionForRotation(rotation, positionsToAdjust[i], rotationPoint);
+                    MathHelper.AdjustPositionForRotation(rotation, positionsToAdjust[i], rotationPoint);
             }
 
             return adjustedPositions;

@@ -40,7 +40,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
         private SectionDetectionMode sectionDetectionMode;
         private ATPatternImage overviewPatternImage = null;
         private ILayerGroup currentATLayerGroup = null;
-        private ILayerGroup aTSectionPreviewsGroup = null;
+        private ILayerGroup aTSectionPreviewGroup = null;
         private ILayerGroup aTSectionRefinementPreviewGroup = null;
         private bool skipRefinementProcess = false;
 
@@ -164,11 +164,11 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
 
         public ILayerGroup ATSectionPreviewGroup
         {
-            get => this.aTSectionPreviewsGroup;
+            get => this.aTSectionPreviewGroup;
             set
             {
-                aTSectionPreviewsGroup = value;
-                arrayTomoWorkflowStateService.SaveSectionPreviewLayergroup(ATLayerGroup, aTSectionPreviewsGroup);
+                aTSectionPreviewGroup = value;
+                arrayTomoWorkflowStateService.SaveSectionPreviewLayergroup(ATLayerGroup, aTSectionPreviewGroup);
             }
         }
 
@@ -232,7 +232,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
 
             if (ATLayerGroup != null)
             {
-                DetemineWorkflowState();
+                DetermineWorkflowState();
             }
 
             if (ATSectionRefinementPreviewGroup != null)
@@ -368,7 +368,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             }
         }
 
-        public void UnLockAllKnownSections()
+        public void UnlockAllKnownSections()
         {
             foreach (var section in FoundSections)
             {
@@ -396,7 +396,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
         {
             IWorkflowStep nextStep = null;
             var steps = Steps.ToList();
-            int index = steps.ToList().IndexOf(CurrentStep);
+            int index = steps.IndexOf(CurrentStep);
 
             if (index < steps.Count)
             {
@@ -416,7 +416,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
         {
             IWorkflowStep prevStep = null;
             var steps = Steps.ToList();
-            int index = steps.ToList().IndexOf(CurrentStep);
+            int index = steps.IndexOf(CurrentStep);
 
             if (index > 0)
             {
@@ -471,11 +471,11 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             SelectedSearchImages = new List<SearchImageData>();
             overviewPatternImage = null;
             foundSections = new List<IAnnotationLayer>();
-            aTSectionPreviewsGroup = null;
+            aTSectionPreviewGroup = null;
             aTSectionRefinementPreviewGroup = null;
         }
 
-        private void DetemineWorkflowState()
+        private void DetermineWorkflowState()
         {
             CheckForFoundSections();
             var workflowState = arrayTomoWorkflowStateService.GetWorkflowStateData(ATLayerGroup);

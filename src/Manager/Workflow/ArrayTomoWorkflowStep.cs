@@ -89,7 +89,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             Name = name;
 
             this.workflow = workflow;
-            this.workflow.CurrentStepChanged += CurrentStepChanged;
+            this.workflow.CurrentStepChanged += Workflow_CurrentStepChanged;
             this.arrayTomoLayerHelper = arrayTomoLayerHelper;
             this.dialogService = dialogService;
             this.dialogFactoryService = dialogFactoryService;
@@ -110,7 +110,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
         {
         }
 
-        private void CurrentStepChanged(object sender, StepChangedEventArgs eventArgs)
+        private void Workflow_CurrentStepChanged(object sender, StepChangedEventArgs eventArgs)
         {
             if (this.workflow.CurrentStep == this)
             {

@@ -140,7 +140,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
         {
             base.OnStepSelected();
 
-            workflow.UnLockAllKnownSections();
+            workflow.UnlockAllKnownSections();
         }
 
         public void AddSection()
@@ -195,7 +195,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                                                         annotationManager);
 
                 workflow.CheckForFoundSections();
-                workflow.UnLockAllKnownSections();
+                workflow.UnlockAllKnownSections();
 
                 arrayTomoLayerHelper.SetLayerSelectionState(true);
 

@@ -137,7 +137,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
         protected override void OnStepSelected()
         {
             base.OnStepSelected();
-            workflow.UnLockAllKnownSections();
+            workflow.UnlockAllKnownSections();
         }
 
         protected override void OnStepLeft()
@@ -503,7 +503,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                 arrayTomoLayerCreationService.CreateSectionLayer(sectionLayerGroup, args.StagePositon, firstSection.Width, firstSection.Height, args.ViewerRotation, stageRotation, annotationManager);
 
                 workflow.CheckForFoundSections();
-                workflow.UnLockAllKnownSections();
+                workflow.UnlockAllKnownSections();
                 arrayTomoLayerHelper.SetLayerSelectionState(true);
             }
             catch (Exception e)

@@ -352,7 +352,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
         {
             base.OnStepSelected();
 
-            workflow.UnLockAllKnownSections();
+            workflow.UnlockAllKnownSections();
 
             this.appHotKeysService.AppKeyDownPressed -= ApplicationHotkeysService_AppKeyDownPressed;
             this.appHotKeysService.AppKeyDownPressed += ApplicationHotkeysService_AppKeyDownPressed;

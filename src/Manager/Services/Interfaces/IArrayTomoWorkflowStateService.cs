@@ -15,8 +15,8 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
         void SaveSectionRefinementPreviewLayergroup(ILayerGroup sampleGroup, ILayerGroup sectionRefinementPreviewGroup);
         void SaveSectionDetectionMode(ILayerGroup sampleGroup, SectionDetectionMode mode);
         SectionDetectionMode GetSectionDetectionMode(ILayerGroup sampleGroup);
-        WorkflowStateData GetWorkflowStateData(ILayerGroup sectionGroup);
+        WorkflowStateData GetWorkflowStateData(ILayerGroup sampleGroup);
         void SetRefinementImageFile(IAnnotationLayer section, string imageFile, Length pixelSize);
-        Tuple<string, Length> GetRefinmentImageFileName(IAnnotationLayer section);
+        Tuple<string, Length> GetRefinementImageFileName(IAnnotationLayer section);
     }
 }
