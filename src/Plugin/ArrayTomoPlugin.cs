@@ -45,7 +45,7 @@ using MouseDragContextMenu = Rendario.Applications.Perseus.Plugin.ArrayTomograph
 
 namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Plugin
 {
-    [InheritedExportAttribute(typeof(IPluginFactory))]
+    [InheritedExport(typeof(IPluginFactory))]
     public class ArrayTomoPlugin : IPluginFactory, IServiceLocator, IPluginDescriptor, IWorkflowFactory, IPluginDependencies
     {
         #region Private fields
@@ -438,12 +438,12 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Plugin
             var acquireTilesetArraysStepControl = new WorkflowStepControlContainer(acquireTilesetArraysStep, acquireTileSetView);
 
 
-            uiService.AddControl((IControl) sectionDefStepControl);
-            uiService.AddControl((IControl) orderSectionsStepControl);
-            uiService.AddControl((IControl) sectionPreviewStepControl);
-            uiService.AddControl((IControl) refinementStepControl);
-            uiService.AddControl((IControl) createTilesetArraysStepControl);
-            uiService.AddControl((IControl) acquireTilesetArraysStepControl);
+            uiService.AddControl(sectionDefStepControl);
+            uiService.AddControl(orderSectionsStepControl);
+            uiService.AddControl(sectionPreviewStepControl);
+            uiService.AddControl(refinementStepControl);
+            uiService.AddControl(createTilesetArraysStepControl);
+            uiService.AddControl(acquireTilesetArraysStepControl);
             
             arrayTomoWorkflows.Add(workflowManager);
         }

@@ -15,7 +15,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Plugin
     [Export(typeof(IGroupLayerEditControl))]
     public class TileSetArrayResultsControlPlugin : IGroupLayerEditControl
     {
-        private IArrayTomoLayerTypeIdentifierService arrayTomoHelper => Manager.ServiceLocator.ATServices.GetService<IArrayTomoLayerTypeIdentifierService>();
+        private IArrayTomoLayerTypeIdentifierService arrayTomoLayerTypeIdentifierService => Manager.ServiceLocator.ATServices.GetService<IArrayTomoLayerTypeIdentifierService>();
 
 
         private Control control;
@@ -44,7 +44,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Plugin
 
         public bool CanServe(ILayerGroup item)
         {
-            return (((ILayerPluginInfo)item).PluginGuid == PluginGuid && arrayTomoHelper?.GetArrayTomoLayerType(item) ==
+            return (item.PluginGuid == PluginGuid && arrayTomoLayerTypeIdentifierService?.GetArrayTomoLayerType(item) ==
                    ArrayTomoLayerType.TilesetArrayGroup);
         }
         #endregion

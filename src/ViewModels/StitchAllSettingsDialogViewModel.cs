@@ -50,7 +50,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
             this.stitchingService = stitchingService;
             this.loggingService = loggingService;
 
-            targetDirectory = ((IProjectInfo)applicationService.CurrentProject).FileSystemLocation;
+            targetDirectory = applicationService.CurrentProject.FileSystemLocation;
 
             SelectDirectoryCommand = new MapsCommand(_ => SelectDirectory(), "SelectDirectoryCommand", false);
             RunCommand = new MapsCommand(_ => StitchAll(), "RunCommand", false);

@@ -107,7 +107,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
                 {
                     using (IProgressDialogViewModel<IProgressContentViewModel> progress = dialogService.ShowWaitingDialog("Resetting tile set array. Please wait...", "Resetting Tile Set Array"))
                     {
-                        using (loggingService.LogPerformance("Resetting tile set array", Array.Empty<string>()))
+                        using (loggingService.LogPerformance("Resetting tile set array"))
                         {
                             if (selectionService.CurrentLayer is ILayerGroup tileSetArrayLayerGroup &&
                                 arrayTomoLayerTypeIdentifierService.GetArrayTomoLayerType(tileSetArrayLayerGroup) == ArrayTomoLayerType.TilesetArrayGroup)

@@ -335,23 +335,23 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
 
             if (tileSetIndex < this.LastSection)
             {
-                var indeces = new List<int>();
+                var indices = new List<int>();
                 for (int i = tileSetIndex + 1; i <= this.LastSection; i++)
                 {
-                    indeces.Add(i);
+                    indices.Add(i);
                 }
 
-                this.AddtileSetsInSections(indeces, sectionGroup, currentTileSetArrayGroup, updateProgressAction);
+                this.AddTileSetsInSections(indices, sectionGroup, currentTileSetArrayGroup, updateProgressAction);
             }
             else if (tileSetIndex > this.LastSection)
             {
-                var indeces = new List<int>();
+                var indices = new List<int>();
                 for (int i = tileSetIndex; i > this.LastSection; i--)
                 {
-                    indeces.Add(i);
+                    indices.Add(i);
                 }
 
-                this.RemoveTileSetsInSections(indeces, sectionGroup, currentTileSetArrayGroup, updateProgressAction);
+                this.RemoveTileSetsInSections(indices, sectionGroup, currentTileSetArrayGroup, updateProgressAction);
             }
         }
 
@@ -363,30 +363,30 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
 
             if (tileSetIndex < this.FirstSection)
             {
-                var indeces = new List<int>();
+                var indices = new List<int>();
                 for (int i = tileSetIndex; i < this.FirstSection; i++)
                 {
-                    indeces.Add(i);
+                    indices.Add(i);
                 }
 
-                this.RemoveTileSetsInSections(indeces, sectionGroup, currentTileSetArrayGroup, updateProgressAction);
+                this.RemoveTileSetsInSections(indices, sectionGroup, currentTileSetArrayGroup, updateProgressAction);
             }
             else if(tileSetIndex > this.FirstSection)
             {
-                var indeces = new List<int>();
+                var indices = new List<int>();
                 for (int i = tileSetIndex - 1; i >= this.FirstSection; i--)
                 {
-                    indeces.Add(i);
+                    indices.Add(i);
                 }
 
-                this.AddtileSetsInSections(indeces, sectionGroup, currentTileSetArrayGroup, updateProgressAction);
+                this.AddTileSetsInSections(indices, sectionGroup, currentTileSetArrayGroup, updateProgressAction);
             }
         }
 
-        private void RemoveTileSetsInSections(List<int> sectionIndeces, ILayerGroup sectionGroup, ILayerGroup currentTileSetArrayGroup, Action<double> updateProgressAction)
+        private void RemoveTileSetsInSections(List<int> sectionIndices, ILayerGroup sectionGroup, ILayerGroup currentTileSetArrayGroup, Action<double> updateProgressAction)
         {
             List<ITileLayer> tileLayers = new List<ITileLayer>();
-            foreach (var index in sectionIndeces)
+            foreach (var index in sectionIndices)
             {
                 var section = sectionGroup.Layers[index] as IAnnotationLayer;
                 var tileLayer = this.GetTileLayerFromSection(section, currentTileSetArrayGroup.Guid);
@@ -429,8 +429,8 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
             }
             else
             {
-                var top = sectionIndeces[0] < sectionIndeces[sectionIndeces.Count - 1] ? sectionIndeces[sectionIndeces.Count - 1] : sectionIndeces[0];
-                var bottom = sectionIndeces[0] > sectionIndeces[sectionIndeces.Count - 1] ? sectionIndeces[sectionIndeces.Count - 1] : sectionIndeces[0];
+                var top = sectionIndices[0] < sectionIndices[sectionIndices.Count - 1] ? sectionIndices[sectionIndices.Count - 1] : sectionIndices[0];
+                var bottom = sectionIndices[0] > sectionIndices[sectionIndices.Count - 1] ? sectionIndices[sectionIndices.Count - 1] : sectionIndices[0];
                 //Okay to update the boundaries, as user cancelled the deletion
                 if (this.FirstSection > bottom)
                 {
@@ -460,12 +460,12 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
             return this.layersManagerService.GetAllLayers().FirstOrDefault(layer => layer.Guid == matchingLayerData.LayerGuid) as ITileLayer;
         }
 
-        private void AddtileSetsInSections(List<int> sectionIndeces, ILayerGroup sectionGroup, ILayerGroup currentTileSetArrayGroup, Action<double> updateProgressAction)
+        private void AddTileSetsInSections(List<int> sectionIndices, ILayerGroup sectionGroup, ILayerGroup currentTileSetArrayGroup, Action<double> updateProgressAction)
         {
-            var totalTileSets = sectionIndeces.Count;
+            var totalTileSets = sectionIndices.Count;
             double tileSetsCopied = 0;
 
-            foreach (var index in sectionIndeces)
+            foreach (var index in sectionIndices)
             {
                 var section = sectionGroup.Layers[index] as IAnnotationLayer;
                 var tileLayer = currentTileSetArrayGroup.Layers.First() as ITileLayer; //use the first layer as a reference
@@ -527,8 +527,8 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
                 }
                 var parameters = this.arrayTomoDataService.GetParameters(section);
 
-                var matchingIndex = parameters.Layers.FirstOrDefault(item => item.ParentLayerGuid == currentTileSetArrayGroupGuid);
-                if (matchingIndex == null) //is null if this section doesn't have a tileset for the current group
+                var matchingLayerData = parameters.Layers.FirstOrDefault(item => item.ParentLayerGuid == currentTileSetArrayGroupGuid);
+                if (matchingLayerData == null) //is null if this section doesn't have a tileset for the current group
                 {
                     continue;
                 }
@@ -543,7 +543,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
 
         private int FindIndexOfLastTileset(ILayerGroup sectionGroup, Guid currentTileSetArrayGroupGuid)
         {
-            int endindIndex = 0;
+            int endingIndex = 0;
             for (int i = sectionGroup.Layers.Count - 1; i >= 0; i--)
             {
                 var section = sectionGroup.Layers[i] as IAnnotationLayer;
@@ -553,18 +553,18 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
                 }
                 var parameters = this.arrayTomoDataService.GetParameters(section);
 
-                var matchingIndex = parameters.Layers.FirstOrDefault(item => item.ParentLayerGuid == currentTileSetArrayGroupGuid);
-                if (matchingIndex == null) //is null if this section doesn't have a tileset for the current group
+                var matchingLayerData = parameters.Layers.FirstOrDefault(item => item.ParentLayerGuid == currentTileSetArrayGroupGuid);
+                if (matchingLayerData == null) //is null if this section doesn't have a tileset for the current group
                 {
                     continue;
                 }
                 else
                 {
-                    endindIndex = i;
+                    endingIndex = i;
                     break;
                 }
             }
-            return endindIndex;
+            return endingIndex;
         }
 
         private void JobDirectorStateChanged(object sender, EventArgs eventArgs)

@@ -35,9 +35,9 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
 
         private void ChangeSkipRefinement(object parameter)
         {
-            var refine = (bool) parameter;
+            var skipRefinement = (bool) parameter;
 
-            SkipRefinement = refine;
+            SkipRefinement = skipRefinement;
         }
     }
 }

@@ -270,7 +270,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
             {
                 foreach (var overview in OverviewImages)
                 {
-                    UnSelectedAll(overview);
+                    UnselectAll(overview);
                 }
 
                 step.UpdateSelected(new List<ILayer>());
@@ -301,7 +301,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
             return layers;
         }
 
-        private void UnSelectedAll(SelectableSearchImage searchImage)
+        private void UnselectAll(SelectableSearchImage searchImage)
         {
             searchImage.SelectedChanged -= SelectedChanged;
             searchImage.Selected = false;
@@ -309,7 +309,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
 
             foreach (var childOverviewImage in searchImage.ChildOverviewImages)
             {
-                UnSelectedAll(childOverviewImage);
+                UnselectAll(childOverviewImage);
             }
         }
 

@@ -266,7 +266,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
             {
                 foreach (var searchImage in OverviewImages)
                 {
-                    UnSelectedAll(searchImage);
+                    UnselectAll(searchImage);
                 }
 
                 step.UpdateSelected(new List<ILayer>());
@@ -300,7 +300,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
             return list;
         }
 
-        private void UnSelectedAll(SelectableSearchImage searchImage)
+        private void UnselectAll(SelectableSearchImage searchImage)
         {
             searchImage.SelectedChanged -= SelectedChanged;
 
@@ -310,7 +310,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
 
             foreach (var child in searchImage.ChildOverviewImages)
             {
-                UnSelectedAll(child);
+                UnselectAll(child);
             }
         }
     }

@@ -16,7 +16,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
         public IMapsCommand ResetPreviewsCommand { get; }
         public IMapsCommand AcquireSectionPreviewCommand { get; }
         public IMapsCommand ResetSectionPreviewCommand { get; }
-        private readonly ISystemLockService SystemLockService;
+        private readonly ISystemLockService systemLockService;
 
         public double AllPreviewsProgress
         {
@@ -61,7 +61,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
         {
             get
             {
-                return SystemLockService.IsLocked;
+                return systemLockService.IsLocked;
             }
         }
 
@@ -79,13 +79,13 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
             }
         }
 
-        public SectionPreviewStepViewModel(SectionPreviewStep step, ISystemLockService SystemLockService)
+        public SectionPreviewStepViewModel(SectionPreviewStep step, ISystemLockService systemLockService)
         {
             this.step = step;
-            this.SystemLockService = SystemLockService;
+            this.systemLockService = systemLockService;
             this.step.AllPreviewsProgressChanged += (sender, args) => OnPropertyChanged(nameof(AllPreviewsProgress));
             this.step.IsRunningChanged += (sender, args) => OnPropertyChanged(nameof(IsRunning));
-            SystemLockService.IsLockedChanged += (sender, args) =>
+            systemLockService.IsLockedChanged += (sender, args) =>
             {
                 AcquireSectionPreviewCommand.RaiseCanExecuteChanged();
                 AcquireRemainingPreviewsCommand.RaiseCanExecuteChanged();

@@ -149,7 +149,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
                 }
                 else
                 {
-                    return (double)(MaxValueForSlider) / 50.0;
+                    return MaxValueForSlider / 50.0;
                 }
             }
         }

@@ -54,15 +54,15 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
             }
         }
 
-        public SelectableSearchImage(ILayer layer, SelectableSearchImage parent = null, List<SelectableSearchImage> childLayers = null)
+        public SelectableSearchImage(ILayer layer, SelectableSearchImage parent = null, List<SelectableSearchImage> childImages = null)
         {
             Layer = layer;
             Parent = parent;
             ChildOverviewImages = new ObservableCollection<SelectableSearchImage>();
-            if (childLayers != null)
+            if (childImages != null)
             {
-                foreach (var childLayer in childLayers)
-                    ChildOverviewImages.Add(childLayer);
+                foreach (var childImage in childImages)
+                    ChildOverviewImages.Add(childImage);
             }
             VerifyCheckState();
         }
