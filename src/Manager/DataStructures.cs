@@ -8,7 +8,6 @@ using Maps.Plugins.Interfaces.Services.DialogService;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Configuration;
 using System.Linq;

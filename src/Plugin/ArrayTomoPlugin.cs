@@ -32,7 +32,6 @@ using Maps.Plugins.Interfaces.Services;
 using Maps.Plugins.Interfaces.Services.DialogFactoryService;
 using Maps.Plugins.Interfaces.Services.DialogService;
 using Maps.Plugins.Interfaces.Services.ViewLookupService;
-using Maps.Plugins.Interfaces.Tools;
 using Maps.Plugins.Interfaces.Workflow;
 using Maps.Plugins.Services;
 using Perseus.Base.Types.DataTypes.Scan.Tilesets;
