@@ -463,6 +463,7 @@ namespace ArrayTomography.Tests
             Assert.Equal(new[] { -300 * scale * Math.Sin(radians), 300 * scale * Math.Cos(radians), 200 * scale, 100 * scale, 100 - turn },
                 new[] { region.X.Micrometers, region.Y.Micrometers, region.W.Micrometers, region.H.Micrometers, region.R.Degrees }, new Near());
             Assert.Equal(10 - turn, f.ArrayTomoLayerHelper.GetTransformedSectionRegion(section).RotationAngle.Degrees, Precision);
+            Assert.Equal(10 - turn, f.ArrayTomoLayerHelper.GetTransformedSectionRegionIgnoringCurrentStageR(section).RotationAngle.Degrees, Precision);
         }
 
         [Fact]

@@ -259,15 +259,15 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
 					tangentAngle = Math.Atan((p1Y - p0Y) / deltaX);
 				} else {
 					var deltaX = p1X - p0X;
-					tangentAngle = Math.Atan((p0Y - p1Y) / deltaX);
+					tangentAngle = -Math.Atan((p0Y - p1Y) / deltaX);
 				}
 			} else {
 				if (p0Y < p1Y) {
 					var deltaX = p0X - p1X;
-					tangentAngle = Math.Atan((p1Y - p0Y) / deltaX);
+					tangentAngle = Math.PI - Math.Atan((p1Y - p0Y) / deltaX);
 				} else {
 					var deltaX = p0X - p1X;
-					tangentAngle = Math.Atan((p0Y - p1Y) / deltaX);
+					tangentAngle = Math.Atan((p0Y - p1Y) / deltaX) - Math.PI;
 				}
 			}
 			var sectionAlignment = Angle.FromRadians(tangentAngle);
