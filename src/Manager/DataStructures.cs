@@ -559,17 +559,17 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager
             lock (this.updateLock)
             {
                 this.currentDragData = dragData;
-            }
 
-            if (this.IsMoveDeltaFarEnough(dragData.YDelta.ToBaseType()) ||
-                 this.IsMoveDeltaFarEnough(dragData.XDelta.ToBaseType()))
-            {
-                this.tileSetParamsUpdated.Add("Origin");
-            }
+                if (this.IsMoveDeltaFarEnough(dragData.YDelta.ToBaseType()) ||
+                     this.IsMoveDeltaFarEnough(dragData.XDelta.ToBaseType()))
+                {
+                    this.tileSetParamsUpdated.Add("Origin");
+                }
 
-            if (!Angle.Empty.Equals(scanRotationNetDelta))
-            {
-                this.tileSetParamsUpdated.Add("ScanRotation");
+                if (!Angle.Empty.Equals(scanRotationNetDelta))
+                {
+                    this.tileSetParamsUpdated.Add("ScanRotation");
+                }
             }
 
             this.TileLayerChanged(sender);
@@ -589,7 +589,10 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager
 
             if (!this.tileLayerDragging)
             {
-                this.tileSetParamsUpdated.Add("ScanRotation");
+                lock (this.updateLock)
+                {
+                    this.tileSetParamsUpdated.Add("ScanRotation");
+                }
                 this.TileLayerChanged(sender);
             }
         }
@@ -619,7 +622,10 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager
         {
             if (sender is ITileLayer thisTileLayer)
             {
-                this.changedLayer = thisTileLayer;
+                lock (this.updateLock)
+                {
+                    this.changedLayer = thisTileLayer;
+                }
                 this.StartUpdateCountdown();
             }
         }

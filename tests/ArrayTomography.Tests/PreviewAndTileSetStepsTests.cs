@@ -1,8 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Maps.Common.PerseusBase;
 using Maps.Plugins.Interfaces;
+using Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.ProgressDialog;
+using Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.ProgressDialog.Contents;
 using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager;
 using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels.Workflow;
 using Xunit;
@@ -125,12 +128,15 @@ namespace ArrayTomography.Tests
             var array = Assert.Single(TileSetArrays(f));
             var tileSets = array.Layers.OfType<ITileLayer>().ToList();
             Assert.Equal(sections, tileSets.Select(t => f.ArrayTomoLayerHelper.FindSectionThatHasTileLayer(t)).OrderBy(s => sections.IndexOf(s)));
+            Assert.Equal("Creating: 3 / 3", ((IProgressDialogViewModel<IProgressContentViewModel>)f.Dialogs.Dialogs.Single(d => d.Title == "Creating tile sets").Content).Content.Description);
             f.CreateTileSetArraysStep.DetermineStepState();
             Assert.True(vm.TileSetsCreated);
         }
 
-        [Fact]
-        public void AcquireTileSetArrays_QueuesTheTileSetsSectionBySectionInTheArraysOrder()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void AcquireTileSetArrays_QueuesTheTileSetsInTheArraysOrder_SectionBySectionOrArrayByArray(bool bySection)
         {
             var f = new PluginFixture();
             var sections = CreateSections(f, 2);
@@ -145,10 +151,13 @@ namespace ArrayTomography.Tests
             vm.BringForwardCommand.Execute(vm.OrderedTileSetArrays[1]);
             Assert.Equal("1. " + arrays[0].DisplayName, vm.OrderedTileSetArrays[0].DisplayName);
             vm.SendBackCommand.Execute(vm.OrderedTileSetArrays[0]);
+            vm.AcquireBySection = bySection;
             vm.AcquireTileSetArraysCommand.Execute(null);
 
-            var expected = sections.SelectMany(s => new[] { arrays[1], arrays[0] }.Select(a => a.Layers.OfType<ITileLayer>()
-                .Single(t => f.ArrayTomoLayerHelper.FindSectionThatHasTileLayer(t) == s).Guid)).ToList();
+            Guid TileSet(ILayerGroup a, IAnnotationLayer s) => a.Layers.OfType<ITileLayer>().Single(t => f.ArrayTomoLayerHelper.FindSectionThatHasTileLayer(t) == s).Guid;
+            var expected = bySection
+                ? sections.SelectMany(s => new[] { arrays[1], arrays[0] }.Select(a => TileSet(a, s))).ToList()
+                : new[] { arrays[1], arrays[0] }.SelectMany(a => sections.Select(s => TileSet(a, s))).ToList();
             var queued = f.AcquisitionJobDirector.QueuedJobs.Where(j => j.IsScheduled).Cast<IAcquisitionJob>().ToList();
             Assert.Equal(expected.Count, queued.Count);
             Assert.All(expected.Zip(queued, (g, j) => j.Contains(g)), b => Assert.True(b));

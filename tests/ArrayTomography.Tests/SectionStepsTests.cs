@@ -142,13 +142,15 @@ namespace ArrayTomography.Tests
             Assert.Equal(limit, step.FoundSectionsLimit);
         }
 
-        [Fact]
-        public void LineTool_OrdersTheSectionsTheLineCrosses()
+        [Theory]
+        [InlineData(-0.2e-3)]
+        [InlineData(0.2e-3)] // only the line's end lies in the first section
+        public void LineTool_OrdersTheSectionsTheLineCrosses(double lineEnd)
         {
             var f = new PluginFixture();
             var sections = CreateSections(f, 3);
             var (step, vm) = CreateOrderSections(f);
-            f.ViewerInteraction.AnswerLineSelection(new LineSelectionDetails(Line(2.2e-3, -0.2e-3)));
+            f.ViewerInteraction.AnswerLineSelection(new LineSelectionDetails(Line(2.2e-3, lineEnd)));
 
             vm.UseLineOrderToolCommand.Execute(null);
 

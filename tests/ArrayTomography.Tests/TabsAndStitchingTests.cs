@@ -11,6 +11,8 @@ using Maps.Licensing.Interfaces;
 using Maps.Plugins.Interfaces;
 using Maps.Plugins.Interfaces.Services;
 using Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs;
+using Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.ProgressDialog;
+using Maps.Plugins.Interfaces.Services.DialogFactoryService.Dialogs.ProgressDialog.Contents;
 using Maps.Plugins.Services.UI;
 using Rendario.Applications.Perseus.Base.Types;
 using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Jobs;
@@ -52,6 +54,7 @@ namespace ArrayTomography.Tests
             Assert.All(f.ArrayTomoLayerHelper.GetAllSections(),
                 s => Assert.Contains(f.ArrayTomoDataService.GetParameters(s).Layers, d => d.ParentLayerGuid == copy.Guid));
             Assert.Equal(3, original.Layers.Count);
+            Assert.Equal("Copying: 3 / 3", ((IProgressDialogViewModel<IProgressContentViewModel>)f.Dialogs.Dialogs.Single(d => d.Title == "Copying").Content).Content.Description);
         }
 
         [Fact]

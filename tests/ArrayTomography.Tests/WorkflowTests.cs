@@ -123,6 +123,31 @@ namespace ArrayTomography.Tests
             Assert.Empty(workflow.FoundSections);
         }
 
+        [Fact]
+        public void DisposedStepsAndServices_NoLongerFollowTheLayerTreeOrTheSelection()
+        {
+            var f = new PluginFixture();
+            var workflow = CreateSelectableWorkflow(f);
+            f.WorkflowService.StartWorkflow(workflow);
+            workflow.MoveNext();
+            Assert.Same(f.CreateTileSetArraysStep, workflow.CurrentStep);
+            var templateChanges = 0;
+            f.SectionDefinitionStep.SectionTemplateImageChanged += (s, e) => templateChanges++;
+
+            f.CreateTileSetArraysStep.Dispose();
+            f.SectionDefinitionStep.Dispose();
+            ((IDisposable)f.TileSetArrayService).Dispose();
+
+            // the disposed current step starts no disposed timer (that would throw)
+            f.Layers.DeleteLayer(f.Layers.CreateLayerGroup("Other"));
+            CreateSections(f, 2);
+            f.TileSetArrayCreationService.CreateTileSetArray();
+            f.Selection.SelectLayer(f.ArrayTomoLayerHelper.CurrentSampleArrayGroup.Layers.OfType<ILayerGroup>().SelectMany(g => g.Layers).OfType<ITileLayer>().First());
+
+            Assert.Equal(0, templateChanges);
+            Assert.False(f.TileSetArrayService.TilesetSelected);
+        }
+
         // ---- helpers shared by the step tests ----
 
         /// <summary>The workflow with the steps Mono can select (the plug-in's order, less the two with WPF hot keys).</summary>

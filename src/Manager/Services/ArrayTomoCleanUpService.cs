@@ -252,9 +252,9 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
 
         private void AddLayerToTrim(ILayer layer)
         {
-            layerNameTrimTimer.Stop();
+            layerNameTrimTimer?.Stop();
             layersToTrimNames.Add(layer);
-            layerNameTrimTimer.Start();
+            layerNameTrimTimer?.Start();
         }
 
         private void CleanupEmptyATGroup()
@@ -342,6 +342,12 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
                     {
                         fullArrayTomoCleanupTimer.Dispose();
                         fullArrayTomoCleanupTimer = null;
+                    }
+
+                    if (layerNameTrimTimer != null)
+                    {
+                        layerNameTrimTimer.Dispose();
+                        layerNameTrimTimer = null;
                     }
                 }
 

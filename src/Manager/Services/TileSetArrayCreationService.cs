@@ -200,7 +200,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
 
                     var layers = originalTileSetArrayGroup.Layers.ToList();
 
-                    var numLayers = layers.Count;
+                    var numLayers = layers.Count(layer => layer is ITileLayer);
                     var i = 0.0d;
                     foreach (var layer in layers)
                     {
@@ -213,8 +213,8 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
 
                         arrayTomoLayerCreationService.CopyTileSetToSection(destinationTileSetArrayGroup, section, tileLayer);
 
-                        dialog.Content.Description = $"Copying: {i} / {numLayers}";
                         i++;
+                        dialog.Content.Description = $"Copying: {i} / {numLayers}";
                         dialog.Content.UpdateProgress(100 * i / numLayers);
                         if (dialog.CancellationToken.IsCancellationRequested)
                         {
@@ -244,6 +244,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
                     continue;
                 }
 
+                i++;
                 dialog.Content.Description = $"Creating: {i} / {numSections}";
                 arrayTomoLayerCreationService.CopyTileSetToSection(tilesetArrayGroup, currentSection, firstTileSet);
 
@@ -252,8 +253,6 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
                 {
                     break;
                 }
-
-                i++;
             }
         }
 

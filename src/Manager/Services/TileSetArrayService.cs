@@ -300,6 +300,9 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Se
 
         public void Dispose()
         {
+            applicationService.CurrentProjectChanged -= ApplicationServiceOnCurrentProjectChanged;
+            jobDirector.StateChanged -= JobDirectorStateChanged;
+            selectionService.CurrentLayerChanged -= SelectedLayerChanged;
             tileSetPropertyController?.Dispose();
         }
     }

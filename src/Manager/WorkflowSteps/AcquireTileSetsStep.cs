@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Services;
 using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Services.Interfaces;
 using Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Workflow;
@@ -156,7 +157,9 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
         {
             try
             {
-                var tileGuids = SortTileSetsBySection(orderedTileSetArrays);
+                var tileGuids = bySection
+                    ? SortTileSetsBySection(orderedTileSetArrays)
+                    : orderedTileSetArrays.SelectMany(tileSetArray => SortTileSetsBySection(new[] { tileSetArray })).ToList();
                 acquisitionRequestService.RequestQueue(tileGuids);
             }
             catch (Exception ex)

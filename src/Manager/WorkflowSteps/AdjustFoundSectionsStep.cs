@@ -197,8 +197,6 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                 workflow.CheckForFoundSections();
                 workflow.UnlockAllKnownSections();
 
-                arrayTomoLayerHelper.SetLayerSelectionState(true);
-
                 TriggerChange(FoundSectionCountChanged);
             }
             catch (Exception ex)
@@ -209,6 +207,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             }
             finally
             {
+                arrayTomoLayerHelper.SetLayerSelectionState(true);
                 viewerInteractionService.StagePointSelectionComplete -= StagePointSelectionComplete;
             }
         }

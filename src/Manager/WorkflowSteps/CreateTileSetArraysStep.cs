@@ -13,6 +13,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
 {
     public class CreateTileSetArraysStep : ArrayTomoWorkflowStep, IDisposable
     {
+        private readonly ILayersManagerService layersManagerService;
         private readonly IMicroscopeManager microscopeManager;
         private readonly ITileLayerManager tileLayerManager;
         private readonly ITileSetArrayCreationService tileSetArrayCreationService;
@@ -42,6 +43,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                                        IArrayTomoCleanUpService arrayTomoCleanUpService, IATLoggingService loggingService)
             : base("Create Tile Set Arrays", workflow, arrayTomoLayerHelper, dialogService, dialogFactoryService, arrayTomoCleanUpService, loggingService)
         {
+            this.layersManagerService = layersManagerService;
             this.microscopeManager = microscopeManager;
             this.tileLayerManager = tileLayerManager;
             this.tileSetArrayCreationService = tileSetArrayCreationService;
@@ -127,6 +129,8 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             {
                 if (disposing)
                 {
+                    layersManagerService.LayerAdded -= layerAddedOrRemoved;
+                    layersManagerService.LayerRemoved -= layerAddedOrRemoved;
                     tileSetArrayExistenceCheckTimer.Dispose();
                 }
                 disposedValue = true;

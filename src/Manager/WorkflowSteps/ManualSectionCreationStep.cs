@@ -504,7 +504,6 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
 
                 workflow.CheckForFoundSections();
                 workflow.UnlockAllKnownSections();
-                arrayTomoLayerHelper.SetLayerSelectionState(true);
             }
             catch (Exception e)
             {
@@ -514,6 +513,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
             }
             finally
             {
+                arrayTomoLayerHelper.SetLayerSelectionState(true);
                 viewerInteractionService.StagePointSelectionComplete -= StagePointSelectionComplete;
             }
         }

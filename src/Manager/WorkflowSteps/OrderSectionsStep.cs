@@ -449,6 +449,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                 }
                 currentPosition = nextPosition;
             }
+            drawnList.Add(currentPosition);
 
             return drawnList; 
         }

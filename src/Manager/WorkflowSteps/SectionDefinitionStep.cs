@@ -503,6 +503,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                 }
 
                 //Setup Token to cancel the Section Finder when Cancel is pressed.
+                stopSectionFinderTokenSource?.Dispose();
                 stopSectionFinderTokenSource = new CancellationTokenSource();
 
                 await workflow.ResetAllATData();
@@ -977,6 +978,11 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
 
         public void Dispose()
         {
+            this.layersManagerService.LayerAdded -= LayersChanged;
+            this.layersManagerService.LayerRemoved -= LayersChanged;
+            this.layersManagerService.LayerRemoved -= LayerRemoved;
+            this.layersManagerService.LayerMoved -= LayersChanged;
+            this.layersManagerService.TileLayerAcquiredChanged -= LayersChanged;
             this.stopSectionFinderTokenSource?.Dispose();
             this.stoppingSearchDialog?.Dispose();
             this.updateSearchLayersDebounceTimer.Elapsed -= UpdateSearchLayersDebounceTimer_Elapsed;

@@ -210,6 +210,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
 
                     var searchImagesWithNoResults = new List<string>();
 
+                    stopSectionFinderTokenSource?.Dispose();
                     stopSectionFinderTokenSource = new CancellationTokenSource();
 
                     foreach (var searchImage in visibleLayers)
@@ -458,6 +459,9 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
 
         public void Dispose()
         {
+            layersManagerService.LayerAdded -= LayersChanged;
+            layersManagerService.LayerRemoved -= LayersChanged;
+            layersManagerService.LayerMoved -= LayersChanged;
             this.stopSectionFinderTokenSource?.Dispose();
             this.stoppingSearchDialog?.Dispose();
         }

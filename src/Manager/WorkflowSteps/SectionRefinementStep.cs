@@ -383,7 +383,11 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                     }
                 }
 
-                await RefineStartingAt(initialSectionData, orderedSectionRefinementData);
+                // every section is refined or marked for deletion already: nothing is left to refine
+                if (initialSectionData != null)
+                {
+                    await RefineStartingAt(initialSectionData, orderedSectionRefinementData);
+                }
             }
             finally
             {

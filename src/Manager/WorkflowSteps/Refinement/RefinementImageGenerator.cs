@@ -45,7 +45,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                 Angle.Empty, rectanglePosition.R - microscopeManager.CurrentStagePosition.R.Value);
 
             System.Drawing.Bitmap imageCutout = null;
-            AutoResetEvent cutoutWait = new AutoResetEvent(false);
+            using AutoResetEvent cutoutWait = new AutoResetEvent(false);
             dispatcherService.Invoke(() =>
             {
                 try
@@ -64,6 +64,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Manager.Wo
                 fileWrap.Delete(filePath);
             }
             imageCutout.Save(filePath);
+            imageCutout.Dispose();
         }
 
         public System.Drawing.Bitmap GenerateThumbnail(string filePath)
