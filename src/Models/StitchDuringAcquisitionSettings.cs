@@ -194,7 +194,11 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Models
                 return;
             }
 
-            this.TargetDirectory = projectLocation;
+            // cancelled: a directory chosen before stays
+            if (string.IsNullOrEmpty(this.TargetDirectory))
+            {
+                this.TargetDirectory = projectLocation;
+            }
         }
 
         public void FinalizeStitchedResults()

@@ -200,7 +200,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.Plugin
 
                     microManager.IsConnectedChanged += (o, e) =>
                     {
-                        if (initializedOnlineForPhenom) return;
+                        if (initializedOnlineForPhenom || !Active) return;
 
                         //Need to re-fetch the microscope manager and tile layer manager to get the actual 
                         //IScanningElectronMicroscope for Phenom

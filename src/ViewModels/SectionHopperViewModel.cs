@@ -71,7 +71,8 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
                     currentSection = firstSection;
                 }
             }
-            else
+
+            if (currentSection != null)
             {
                 if (selectionService.CurrentLayer is IAnnotationLayer annotation && 
                     arrayTomoLayerTypeIdentifierService.GetArrayTomoLayerType(annotation) == ArrayTomoLayerType.Section)

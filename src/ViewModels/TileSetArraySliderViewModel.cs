@@ -263,17 +263,21 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
                         //Need to prime the dialog since it doesn't display otherwise
                         Task.Run(() => { return dialog.ShowDialog(); });
 
-                        if (this.updateLowerRange)
+                        // one update at a time; a bound moved meanwhile keeps its flag for the next timer run
+                        lock (this.updateLock)
                         {
-                            this.UpdateLowerRange(progress => dialog.Content.UpdateProgress(progress / 2));
-                        }
+                            if (this.updateLowerRange)
+                            {
+                                this.updateLowerRange = false;
+                                this.UpdateLowerRange(progress => dialog.Content.UpdateProgress(progress / 2));
+                            }
 
-                        if (this.updateUpperRange)
-                        {
-                            this.UpdateUpperRange(progress => dialog.Content.UpdateProgress(50 + progress / 2));
+                            if (this.updateUpperRange)
+                            {
+                                this.updateUpperRange = false;
+                                this.UpdateUpperRange(progress => dialog.Content.UpdateProgress(50 + progress / 2));
+                            }
                         }
-                        this.updateUpperRange = false;
-                        this.updateLowerRange = false;
                     });
                 }
             }
@@ -577,6 +581,8 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
         {
             if (disposing)
             {
+                this.selectionService.CurrentLayerChanged -= this.SelectedLayerChanged;
+                this.jobDirector.StateChanged -= this.JobDirectorStateChanged;
                 updateTimer?.Dispose();
                 this.updateTimer = null;
             }

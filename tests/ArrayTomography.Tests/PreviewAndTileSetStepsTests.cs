@@ -48,6 +48,8 @@ namespace ArrayTomography.Tests
             vm.ResetSectionPreviewCommand.Execute(null);
             Assert.False(preview.HasAcquiredTiles);
             Assert.False(vm.FirstSectionPreviewCompleted);
+            // the host logs each command by its own name
+            Assert.Equal(nameof(vm.ResetSectionPreviewCommand), ((Maps.Plugins.ViewModels.MapsCommand)vm.ResetSectionPreviewCommand).Name);
         }
 
         [Fact]

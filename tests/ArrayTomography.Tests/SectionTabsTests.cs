@@ -120,6 +120,17 @@ namespace ArrayTomography.Tests
         }
 
         [Fact]
+        public void SectionHopper_TracksTheFirstSelectedSection_ThoughNotTheFirstOfItsGroup()
+        {
+            var hopper = NewSectionGroupViewModel().SectionHopperViewModel;
+            var sections = CreateSections(f, 3);
+
+            f.Selection.SelectLayer(sections[1]);
+
+            Assert.Equal(sections[1].DisplayName, hopper.CurrentSectionName);
+        }
+
+        [Fact]
         public void SectionHopper_FollowsTheSelectedTileSetToItsSection()
         {
             var hopper = f.CreateTileSetArrayControlViewModel().SectionHopperViewModel;

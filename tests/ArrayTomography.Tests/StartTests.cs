@@ -16,10 +16,13 @@ namespace ArrayTomography.Tests
     /// <summary>The start: the host finds ArrayTomoPlugin by MEF and calls Initialize.</summary>
     public class StartTests
     {
-        [Fact]
-        public void PluginFoundByMefInitializesOnTheHostAndStaysInactiveWithoutLicence()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void PluginFoundByMefInitializesOnTheHostAndStaysInactiveWithoutLicence(bool microscopeConnectedAtStart)
         {
             var f = new PluginFixture();
+            f.Microscope.IsConnected = microscopeConnectedAtStart;
             var ui = new RecordingUIPopulationService();
             var menus = new RecordingMenuPopulationService();
             var configurationProvider = new RecordingConfigurationProvider(f.TempFolder);
@@ -37,9 +40,11 @@ namespace ArrayTomography.Tests
             {
                 var plugin = PluginsFoundByMef().Single();
                 plugin.Initialize(host);
+                // a microscope connecting later builds nothing for the inactive plug-in
+                f.Microscope.IsConnected = true;
 
                 Assert.Equal("ArrayTomo", configurationProvider.Registrations[PluginGuidHolder.Guid]);
-                Assert.Same(f.Microscope, ATServices.GetService<IMicroscopeManager>());
+                Assert.Same(microscopeConnectedAtStart ? f.Microscope : null, ATServices.GetService<IMicroscopeManager>());
                 Assert.False(((IPluginDescriptor)plugin).Active);
                 Assert.Equal(LicenseOptionName.PerseusBase, Assert.Single(f.License.RequestedOptions.Distinct()));
                 Assert.Empty(((IWorkflowFactory)plugin).GetWorkflows());

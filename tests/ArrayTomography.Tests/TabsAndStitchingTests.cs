@@ -163,6 +163,32 @@ namespace ArrayTomography.Tests
             f.Selection.SelectLayer(lower);
             Assert.Equal(new[] { 0, 1 }, new[] { slider.FirstSection, slider.LastSection });
             slider.Dispose();
+
+            // a disposed slider no longer follows the selection
+            f.Selection.SelectLayer(upper);
+            Assert.Equal(new[] { 0, 1 }, new[] { slider.FirstSection, slider.LastSection });
+        }
+
+        [Fact]
+        public void SectionRangeSlider_ABoundMovedWhileAnUpdateRuns_IsAppliedAfterIt()
+        {
+            var slider = f.CreateTileSetArrayControlViewModel().TileSetArraySliderVM;
+            var array = NewTileSetArray(f, 4);
+            var moved = false;
+            // the user moves the first bound while the update of the last one deletes its tile set
+            f.Layers.LayerRemoved += (s, e) =>
+            {
+                if (!moved)
+                {
+                    moved = true;
+                    slider.IncrementCommand.Execute(IncrementerOption.IncreaseFirst);
+                }
+            };
+
+            slider.IncrementCommand.Execute(IncrementerOption.DecreaseLast);
+
+            WaitFor(() => array.Layers.Count == 2);
+            slider.Dispose();
         }
 
         [Theory]
@@ -200,6 +226,9 @@ namespace ArrayTomography.Tests
             f.Dialogs.EnqueueReply(reply);
 
             settings.StitchDuringAcquisitionChecked = true;
+            settings.SelectDirectoryCommand.Execute(null);
+            // browsing again and cancelling keeps the folder
+            f.Dialogs.EnqueueReply(MessageDialog.Result.Cancel);
             settings.SelectDirectoryCommand.Execute(null);
 
             var expected = reply == MessageDialog.Result.Ok ? chosen : f.TempFolder;

@@ -114,7 +114,7 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
             CenterViewOnSectionCommand = new MapsCommand(_ => step.CenterViewOnSection(), () => { return !IsToolLocked && step.SelectedSection != null; }, nameof(CenterViewOnSectionCommand), false);
             ResetPreviewsCommand = new MapsCommand(_ => step.DeletePreviews(), CanResetPreviews, nameof(ResetPreviewsCommand), false);
             AcquireSectionPreviewCommand = new MapsCommand(_ => step.AcquireSectionPreview(), () => CanAcquireSectionPreview(), nameof(AcquireSectionPreviewCommand), false);
-            ResetSectionPreviewCommand = new MapsCommand(_ => step.ResetSectionPreview(), CanResetSectionPreview, nameof(AcquireSectionPreviewCommand), false);
+            ResetSectionPreviewCommand = new MapsCommand(_ => step.ResetSectionPreview(), CanResetSectionPreview, nameof(ResetSectionPreviewCommand), false);
 
             CheckIfASectionIsSelected();
         }

@@ -371,5 +371,14 @@ namespace Rendario.Applications.Perseus.Plugin.ArrayTomography.Plugin.ViewModels
             }
             Animating = !Animating;
         }
+
+        protected override void OnDispose(bool disposing)
+        {
+            if (disposing)
+            {
+                animationTimer.Dispose();
+            }
+            base.OnDispose(disposing);
+        }
     }
 }
