@@ -140,9 +140,7 @@ namespace ArrayTomography.Tests
 
             // the disposed current step starts no disposed timer (that would throw)
             f.Layers.DeleteLayer(f.Layers.CreateLayerGroup("Other"));
-            CreateSections(f, 2);
-            f.TileSetArrayCreationService.CreateTileSetArray();
-            f.Selection.SelectLayer(f.ArrayTomoLayerHelper.CurrentSampleArrayGroup.Layers.OfType<ILayerGroup>().SelectMany(g => g.Layers).OfType<ITileLayer>().First());
+            f.Selection.SelectLayer(TabsAndStitchingTests.NewTileSetArray(f, 2).Layers[0]);
 
             Assert.Equal(0, templateChanges);
             Assert.False(f.TileSetArrayService.TilesetSelected);
